@@ -1,0 +1,168 @@
+using telneno.RmtCtrlComm;
+using System.Collections.Generic;
+using System.Net;
+using System.Runtime.Versioning;
+using System.Threading;
+
+namespace telneno.InputModeControl
+{
+    /// <summary>
+    /// Each request is sent, then the caller blocks on m_oResponseEvent until the receive handler
+    /// signals it or 5000 ms pass.
+    /// </summary>
+    [SupportedOSPlatform("windows")]
+    public class InputModeControl
+    {
+        private const InputMode m_eDefaultMode = InputMode.D_BOX_CODED_GAMING;
+
+        private InputMode m_eInputMode;
+
+        private TcpCommClient m_oTcpCommClient = new();
+        private AutoResetEvent m_oResponseEvent = new(false);
+        private int m_nResponseTimeoutMs = 5000; // Timeout in milliseconds
+
+        public InputModeControl()
+        {
+            m_oTcpCommClient.NewRequestEvent += OnNewRequestReceived;
+        }
+
+        public void Connect()
+        {
+            IPAddress ipaddr = IPAddress.Parse("127.0.0.1");
+            m_oTcpCommClient.Connect(ipaddr, 61555); // Connect to local TCP MotionEngine Service
+        }
+        public bool GetMode(out InputMode eInputMode)
+        {
+            CommandRequest request = new(new List<string> { CommandType.REXPM.ToString() }, true);
+
+            m_oTcpCommClient.Send(request.GetData(), 0, request.GetDataSize());
+
+            // Wait for response with timeout
+            if (!m_oResponseEvent.WaitOne(m_nResponseTimeoutMs))
+            {
+                InputModeControlHelper.LogError("Timeout waiting for response");
+                eInputMode = default;
+                return false;
+            }
+
+            // m_eInputMode was written by OnNewRequestReceived before it signalled. It is Idle
+            // when the reply could not be parsed.
+            eInputMode = m_eInputMode;
+            return true;
+        }
+
+        public bool SetMode(InputMode eMode, bool bStartMonitorService = false)
+        {
+            // The helper app is started before the write request is sent, and only for an
+            // interactive session selecting ADAPTIVE_GAMING.
+            if (System.Environment.UserInteractive && eMode == InputMode.ADAPTIVE_GAMING)
+            {
+                InputModeControlHelper.StartHaptiSyncBgApp();
+            }
+
+            if (ConvertToExperienceModeString(eMode, out string sExperienceMode))
+            {
+                CommandRequest oCommandRequest = new(new List<string> { CommandType.WEXPM.ToString(), sExperienceMode }, true);
+                m_oTcpCommClient.Send(oCommandRequest.GetData(), 0, oCommandRequest.GetDataSize());
+
+                // Wait for response with timeout
+                if (!m_oResponseEvent.WaitOne(m_nResponseTimeoutMs))
+                {
+                    InputModeControlHelper.LogError("Timeout waiting for response");
+                    return false;
+                }
+                // Only the arrival of a reply is checked, not its content.
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// If the read fails, the default mode is written back. eInputMode reports the mode that
+        /// was written.
+        /// </summary>
+        public bool Sync(out InputMode eInputMode)
+        {
+            if (!GetMode(out eInputMode))
+            {
+                eInputMode = m_eDefaultMode;
+            }
+            return SetMode(eInputMode);
+        }
+
+        /// <summary>
+        /// The service numbers modes differently from InputMode: 0 is coded video, 1 coded gaming,
+        /// 2 adaptive audio and 3 adaptive gaming. Other numbers give Idle but still return true.
+        /// </summary>
+        private bool ConvertFromString(string sReceivedMode, out InputMode eInputMode)
+        {
+            if (ushort.TryParse(sReceivedMode, out ushort nModeRcv))
+            {
+                switch (nModeRcv)
+                {
+                    case 1: eInputMode = InputMode.D_BOX_CODED_GAMING; break;
+                    case 2: eInputMode = InputMode.ADAPTIVE_AUDIO; break;
+                    case 3: eInputMode = InputMode.ADAPTIVE_GAMING; break;
+                    case 0: eInputMode = InputMode.D_BOX_CODED_VIDEO; break;
+                    default: eInputMode = InputMode.Idle; break;
+                }
+                return true;
+            }
+            else
+            {
+                eInputMode = InputMode.Idle;
+                return false;
+            }
+        }
+        /// <summary>
+        /// This is the inverse of ConvertFromString. Modes without a number give an empty string,
+        /// and no request is sent.
+        /// </summary>
+        private bool ConvertToExperienceModeString(InputMode eInputMode, out string sExperienceMode)
+        {
+            switch (eInputMode)
+            {
+                case InputMode.D_BOX_CODED_VIDEO: sExperienceMode = "0"; break;
+                case InputMode.D_BOX_CODED_GAMING: sExperienceMode = "1"; break;
+                case InputMode.ADAPTIVE_AUDIO: sExperienceMode = "2"; break;
+                case InputMode.ADAPTIVE_GAMING: sExperienceMode = "3"; break;
+                default: sExperienceMode = ""; break;
+            }
+            return !string.IsNullOrEmpty(sExperienceMode);
+        }
+
+
+        /// <summary>
+        /// Any complete message with a known command signals the waiting call, not only a REXPM
+        /// reply.
+        /// </summary>
+        private void OnNewRequestReceived(CommandRequest oCommandRequest)
+        {
+            CommandType? eCommandType = oCommandRequest.GetCommand();
+
+            if (eCommandType.HasValue)
+            {
+                List<string> aArguments = oCommandRequest.GetArguments();
+
+                if (eCommandType.HasValue)
+                {
+                    switch (eCommandType.Value)
+                    {
+                        case CommandType.REXPM:
+                            {
+                                // aArguments[0] requires the reply to carry at least one argument.
+                                if (!ConvertFromString(aArguments[0], out m_eInputMode))
+                                {
+                                    InputModeControlHelper.LogError("Failed to parse experience mode");
+                                }
+                                break;
+                            }
+                    }
+                }
+
+                // Signal that we received a response
+                m_oResponseEvent.Set();
+            }
+        }
+    }
+}

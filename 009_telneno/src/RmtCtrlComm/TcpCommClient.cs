@@ -1,0 +1,95 @@
+using System;
+
+namespace telneno.RmtCtrlComm
+{
+    public enum CommandType
+    {
+        WMOTL,
+        WVIBL,
+        WMUTE,
+        WMOTI,
+        WVIBI,
+        WNAME,
+        WDLAY,
+        WTOLR,
+        WSTOP,
+        WMCSL,
+        WMCSM,
+        WMUPG,
+        WCAPD,
+        WEXPM,
+        RPCNT,
+        RFILM,
+        RMOTL,
+        RVIBL,
+        RMUTE,
+        RFLNB,
+        RNAME,
+        RDLAY,
+        RTOLR,
+        RMCSL,
+        RMCSM,
+        RMCAL,
+        RCAPD,
+        REXPM,
+        SEXPM,
+        NEXPM
+    }
+
+    public class TcpCommClient : SocketTcpClient
+    {
+        public delegate void FNewRequest(CommandRequest oCommandRequest);
+        public event FNewRequest NewRequestEvent;
+
+        private CommandRequest? m_oCurrentMessage = null;
+
+        public TcpCommClient() : base(CommandRequest.MAX_BUFFER_SIZE) { }
+
+        protected override void OnConnectionFailure(System.Net.Sockets.SocketError eError, string sError)
+        {
+            Console.WriteLine($"ConnectionFailure: {eError}:{sError}");
+        }
+
+        /// <summary>
+        /// One received chunk can hold several frames, so the loop parses until all bytes are
+        /// consumed.
+        /// </summary>
+        protected override void OnReceiveData(byte[] aRecvData, int nRecvSize)
+        {
+            int nPosition = 0;
+            while (nPosition < nRecvSize)
+            {
+                if (m_oCurrentMessage == null)
+                {
+                    m_oCurrentMessage = new CommandRequest();
+                }
+
+                try
+                {
+                    nPosition += m_oCurrentMessage.ReceiveData(aRecvData, nRecvSize - nPosition);
+                }
+                catch
+                {
+                    // A parse exception drops the rest of this chunk.
+                    break;
+                }
+
+                try
+                {
+                    if (m_oCurrentMessage.IsComplete())
+                    {
+                        // The handler runs on the receive path and wakes the caller waiting in
+                        // InputModeControl.
+                        NewRequestEvent?.Invoke(m_oCurrentMessage);
+                    }
+                }
+                finally
+                {
+                    // The current message is cleared after every ReceiveData call, so each call
+                    // begins with a new CommandRequest.
+                    m_oCurrentMessage = null;
+                }
+            }
+        }
+    }
+}
