@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using System.Reflection;
+using Dev.Base;
 using System.Text;
 
 namespace telneno;
