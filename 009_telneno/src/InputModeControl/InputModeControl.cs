@@ -13,7 +13,7 @@ namespace telneno.InputModeControl
     [SupportedOSPlatform("windows")]
     public class InputModeControl
     {
-        private const InputMode m_eDefaultMode = InputMode.D_BOX_CODED_GAMING;
+        private const InputMode m_eDefaultMode = InputMode.Game;
 
         private InputMode m_eInputMode;
 
@@ -45,7 +45,7 @@ namespace telneno.InputModeControl
                 return false;
             }
 
-            // m_eInputMode was written by OnNewRequestReceived before it signalled. It is Idle
+            // m_eInputMode was written by OnNewRequestReceived before it signalled. It is Unknown
             // when the reply could not be parsed.
             eInputMode = m_eInputMode;
             return true;
@@ -54,8 +54,9 @@ namespace telneno.InputModeControl
         public bool SetMode(InputMode eMode, bool bStartMonitorService = false)
         {
             // The helper app is started before the write request is sent, and only for an
-            // interactive session selecting ADAPTIVE_GAMING.
-            if (System.Environment.UserInteractive && eMode == InputMode.ADAPTIVE_GAMING)
+            // interactive session selecting ADAPTIVE_GAMING. Mono reports every session as
+            // non-interactive outside Windows, where it does not implement UserInteractive.
+            if ((System.Environment.UserInteractive || System.Environment.OSVersion.Platform == System.PlatformID.Unix) && eMode == InputMode.Idhc)
             {
                 InputModeControlHelper.StartHaptiSyncBgApp();
             }
@@ -92,7 +93,7 @@ namespace telneno.InputModeControl
 
         /// <summary>
         /// The service numbers modes differently from InputMode: 0 is coded video, 1 coded gaming,
-        /// 2 adaptive audio and 3 adaptive gaming. Other numbers give Idle but still return true.
+        /// 2 adaptive audio and 3 adaptive gaming. Other numbers give Unknown but still return true.
         /// </summary>
         private bool ConvertFromString(string sReceivedMode, out InputMode eInputMode)
         {
@@ -100,17 +101,17 @@ namespace telneno.InputModeControl
             {
                 switch (nModeRcv)
                 {
-                    case 1: eInputMode = InputMode.D_BOX_CODED_GAMING; break;
-                    case 2: eInputMode = InputMode.ADAPTIVE_AUDIO; break;
-                    case 3: eInputMode = InputMode.ADAPTIVE_GAMING; break;
-                    case 0: eInputMode = InputMode.D_BOX_CODED_VIDEO; break;
-                    default: eInputMode = InputMode.Idle; break;
+                    case 1: eInputMode = InputMode.Game; break;
+                    case 2: eInputMode = InputMode.AdaptiveAudio; break;
+                    case 3: eInputMode = InputMode.Idhc; break;
+                    case 0: eInputMode = InputMode.Movie; break;
+                    default: eInputMode = InputMode.Unknown; break;
                 }
                 return true;
             }
             else
             {
-                eInputMode = InputMode.Idle;
+                eInputMode = InputMode.Unknown;
                 return false;
             }
         }
@@ -122,10 +123,10 @@ namespace telneno.InputModeControl
         {
             switch (eInputMode)
             {
-                case InputMode.D_BOX_CODED_VIDEO: sExperienceMode = "0"; break;
-                case InputMode.D_BOX_CODED_GAMING: sExperienceMode = "1"; break;
-                case InputMode.ADAPTIVE_AUDIO: sExperienceMode = "2"; break;
-                case InputMode.ADAPTIVE_GAMING: sExperienceMode = "3"; break;
+                case InputMode.Movie: sExperienceMode = "0"; break;
+                case InputMode.Game: sExperienceMode = "1"; break;
+                case InputMode.AdaptiveAudio: sExperienceMode = "2"; break;
+                case InputMode.Idhc: sExperienceMode = "3"; break;
                 default: sExperienceMode = ""; break;
             }
             return !string.IsNullOrEmpty(sExperienceMode);

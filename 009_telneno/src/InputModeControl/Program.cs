@@ -17,31 +17,31 @@ namespace telneno.InputModeControl
 
         static ExitCode GetExitCodeFromInputMode(InputMode eSystemCode)
         {
-            // Any mode without a case here, such as Idle, maps to UnknownInputMode rather than a
+            // Any mode without a case here, such as Unknown, maps to ErrorUnknownInputMode rather than a
             // mode exit code.
             switch (eSystemCode)
             {
-                case InputMode.D_BOX_CODED_VIDEO:
+                case InputMode.Movie:
                     {
-                        return ExitCode.D_BOX_CODED_VIDEO;
+                        return ExitCode.ModeMovie;
                     }
-                case InputMode.D_BOX_CODED_GAMING:
+                case InputMode.Game:
                     {
-                        return ExitCode.D_BOX_CODED_GAMING;
+                        return ExitCode.ModeGame;
                     }
-                case InputMode.ADAPTIVE_GAMING:
+                case InputMode.Idhc:
                     {
 
-                        return ExitCode.ADAPTIVE_GAMING;
+                        return ExitCode.ModeIdhc;
                     }
-                case InputMode.ADAPTIVE_AUDIO:
+                case InputMode.AdaptiveAudio:
                     {
-                        return ExitCode.ADAPTIVE_AUDIO;
+                        return ExitCode.ModeAdaptiveAudio;
                     }
                 default:
                     {
                         InputModeControlHelper.LogError("Unknown input mode");
-                        return ExitCode.UnknownInputMode;
+                        return ExitCode.ErrorUnknownInputMode;
                     }
             }
         }
@@ -54,7 +54,7 @@ namespace telneno.InputModeControl
             }
             else
             {
-                return (int)ExitCode.CommandFailed;
+                return (int)ExitCode.ErrorCommandFailed;
             }
         }
 
@@ -77,19 +77,19 @@ namespace telneno.InputModeControl
                     }
                     else
                     {
-                        return (int)ExitCode.CommandFailed;
+                        return (int)ExitCode.ErrorCommandFailed;
                     }
                 }
                 else
                 {
                     InputModeControlHelper.LogError($"Invalid input mode: {aArgs[nIndex + 1]}");
-                    return (int)ExitCode.ArgumentNotSupported;
+                    return (int)ExitCode.ErrorInvalidArgument;
                 }
             }
             else
             {
                 InputModeControlHelper.LogError("No input mode found in arguments");
-                return (int)ExitCode.ArgumentNotSupported;
+                return (int)ExitCode.ErrorInvalidArgument;
             }
         }
 
@@ -101,7 +101,7 @@ namespace telneno.InputModeControl
             }
             else
             {
-                return (int)ExitCode.CommandFailed;
+                return (int)ExitCode.ErrorCommandFailed;
             }
         }
 
@@ -133,7 +133,7 @@ namespace telneno.InputModeControl
 
         /// <summary>
         /// The connection is made before arguments are read, so even help or an empty argument list
-        /// fails with ConnectionFailure when the service is unreachable.
+        /// fails with ErrorConnectionFailed when the service is unreachable.
         /// </summary>
         static int Main(string[] aArgs)
         {
@@ -146,7 +146,7 @@ namespace telneno.InputModeControl
             catch (Exception e)
             {
                 InputModeControlHelper.LogError($"Failed to connect to MotionEngine: {e.Message}");
-                return (int)ExitCode.ConnectionFailure;
+                return (int)ExitCode.ErrorConnectionFailed;
             }
 
             try
@@ -177,7 +177,7 @@ namespace telneno.InputModeControl
             catch (Exception e)
             {
                 InputModeControlHelper.LogError($"Command failed: {e.Message}");
-                return (int)ExitCode.CommandFailed;
+                return (int)ExitCode.ErrorCommandFailed;
             }
 
             // This is reached only when no argument matched a known flag.
@@ -190,9 +190,9 @@ namespace telneno.InputModeControl
                 PrintHelp();
             }
 
-            // Printing help for an empty argument list still returns ArgumentNotSupported, unlike
+            // Printing help for an empty argument list still returns ErrorInvalidArgument, unlike
             // an explicit help flag.
-            return (int)ExitCode.ArgumentNotSupported;
+            return (int)ExitCode.ErrorInvalidArgument;
         }
     }
 }

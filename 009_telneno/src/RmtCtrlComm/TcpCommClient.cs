@@ -66,28 +66,27 @@ namespace telneno.RmtCtrlComm
 
                 try
                 {
-                    nPosition += m_oCurrentMessage.ReceiveData(aRecvData, nRecvSize - nPosition);
+                    // ReceiveData parses from index 0, so it is given the bytes not consumed yet.
+                    byte[] aRemaining = new byte[nRecvSize - nPosition];
+                    Buffer.BlockCopy(aRecvData, nPosition, aRemaining, 0, aRemaining.Length);
+                    nPosition += m_oCurrentMessage.ReceiveData(aRemaining, aRemaining.Length);
                 }
                 catch
                 {
-                    // A parse exception drops the rest of this chunk.
+                    // A parse exception drops the current message and the rest of this chunk.
+                    m_oCurrentMessage = null;
                     break;
                 }
 
-                try
+                if (m_oCurrentMessage.IsComplete())
                 {
-                    if (m_oCurrentMessage.IsComplete())
-                    {
-                        // The handler runs on the receive path and wakes the caller waiting in
-                        // InputModeControl.
-                        NewRequestEvent?.Invoke(m_oCurrentMessage);
-                    }
-                }
-                finally
-                {
-                    // The current message is cleared after every ReceiveData call, so each call
-                    // begins with a new CommandRequest.
+                    // The current message is cleared once complete; an incomplete one is kept so
+                    // the next chunk finishes it.
+                    CommandRequest oCompleteMessage = m_oCurrentMessage;
                     m_oCurrentMessage = null;
+                    // The handler runs on the receive path and wakes the caller waiting in
+                    // InputModeControl.
+                    NewRequestEvent?.Invoke(oCompleteMessage);
                 }
             }
         }
