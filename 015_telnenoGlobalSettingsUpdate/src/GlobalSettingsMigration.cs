@@ -177,8 +177,8 @@ namespace telneno.GlobalSettingsUpdate
                         XmlNode xmlDeviceItem = xmlConfiguredDevicesNode.ChildNodes[nDeviceIndex];
 
                         //Read the device configuration
-                        //A device without a name cannot be used, so no need to read anything
-                        if (xmlDeviceItem.Attributes[NAME_ATTRIBUTE] != null)
+                        //A device without a name cannot be used, so no need to read anything (a comment has no attributes at all)
+                        if (xmlDeviceItem.Attributes?[NAME_ATTRIBUTE] != null)
                         {
                             var tDevice = new GlobalUserSettings();
 
