@@ -28,8 +28,9 @@ namespace telneno.Licensing
             try
             {
                 // Takes the drive letter and colon, for example "C:" from "C:\", to match against
-                // the disk DeviceID values below.
-                String sInstalledDrive = Path.GetPathRoot(Environment.SystemDirectory)[..2];
+                // the disk DeviceID values below. Outside Windows there is no system directory:
+                // the system lives on the root file system, "/".
+                String sInstalledDrive = Environment.SystemDirectory.Length > 0 ? Path.GetPathRoot(Environment.SystemDirectory)[..2] : "/";
 
                 // generate document
                 var document = new XmlDocument();
