@@ -1245,6 +1245,7 @@ namespace DevicePanelUI
             this.m_oHelpButton.TabIndex = 32;
             this.m_oHelpButton.Text = "Help";
             this.m_oHelpButton.UseVisualStyleBackColor = true;
+            this.m_oHelpButton.Visible = false;
             this.m_oHelpButton.Click += new System.EventHandler(this.m_oHelpButton_Click);
             // 
             // m_oControllerTab
