@@ -147,11 +147,13 @@ public class PanelTests {
 
     public static void SetLevelAndOk(PanelDriver d) => d.Do(() => {
         d.Get<SliderArea>("m_oDeviceVolumeSlider").Value = 0.4m;
+        d.Get<ComboArea>("m_oAxisRotationCombo").Value = 1;
         d.Get<Button>("m_oOkButton").PerformClick();
     });
 
     public static void SeeLevelChangeItAndCancel(PanelDriver d) => d.Do(() => {
         Assert.Equal(0.4m, d.Get<SliderArea>("m_oDeviceVolumeSlider").Value);
+        Assert.Equal(1, d.Get<ComboArea>("m_oAxisRotationCombo").Value);
         d.Get<SliderArea>("m_oDeviceVolumeSlider").Value = 0.9m;
         d.Get<Button>("m_oCancelButton").PerformClick();
     });
