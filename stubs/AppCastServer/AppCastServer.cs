@@ -3,22 +3,18 @@
 // enclosure gives the version it offers and the url of its archive, /MotionCore.zip. The panel
 // reaches it through the registry value HKLM\SOFTWARE\TELNENO\Motion Core AppCast.
 // Usage: AppCastServer.exe PORT VERSION [ARCHIVE.zip]
-using System.Net;
-using System.Text;
 
 namespace Stubs.AppCastServer;
 
 public class AppCastServer : IDisposable {
 
-    private readonly HttpListener m_oListener = new HttpListener();
+    private readonly TinyHttpServer m_oServer;
 
     public AppCastServer(int nPort, string sVersion, string sArchivePath = null) {
         Version = sVersion;
         ArchivePath = sArchivePath;
-        Url = "http://127.0.0.1:" + nPort + "/";
-        m_oListener.Prefixes.Add(Url);
-        m_oListener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        m_oServer = new TinyHttpServer(nPort, Answer);
+        Url = "http://127.0.0.1:" + m_oServer.Port + "/";
     }
 
     public string Url { get; }
@@ -35,30 +31,23 @@ public class AppCastServer : IDisposable {
     }
 
     public void Dispose() {
-        m_oListener.Close();
+        m_oServer.Dispose();
     }
 
-    private void Serve() {
-        try {
-            while (true) {
-                HttpListenerContext oContext = m_oListener.GetContext();
-                string sPath = oContext.Request.Url.AbsolutePath;
-                lock (Requests) { Requests.Add(sPath); }
-                byte[] aBody = null;
-                if (sPath == "/MotionCore.xml") {
-                    aBody = Encoding.UTF8.GetBytes(
-                        "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
-                        "<rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel>" +
-                        "<title>Motion Core</title><item><title>Motion Core " + Version + "</title>" +
-                        "<enclosure url=\"" + Url + "MotionCore.zip\" sparkle:version=\"" + Version + "\" type=\"application/octet-stream\" />" +
-                        "</item></channel></rss>");
-                } else if (sPath == "/MotionCore.zip" && ArchivePath != null) {
-                    aBody = File.ReadAllBytes(ArchivePath);
-                }
-                oContext.Response.StatusCode = aBody == null ? 404 : 200;
-                if (aBody != null) { oContext.Response.OutputStream.Write(aBody, 0, aBody.Length); }
-                oContext.Response.Close();
-            }
-        } catch (HttpListenerException) { } catch (ObjectDisposedException) { } catch (InvalidOperationException) { }
+    private HttpResponse Answer(HttpRequest oRequest) {
+        string sPath = oRequest.Url.AbsolutePath;
+        lock (Requests) { Requests.Add(sPath); }
+        if (sPath == "/MotionCore.xml") {
+            return HttpResponse.Text(200, "OK",
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
+                "<rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel>" +
+                "<title>Motion Core</title><item><title>Motion Core " + Version + "</title>" +
+                "<enclosure url=\"" + Url + "MotionCore.zip\" sparkle:version=\"" + Version + "\" type=\"application/octet-stream\" />" +
+                "</item></channel></rss>", "application/xml");
+        }
+        if (sPath == "/MotionCore.zip" && ArchivePath != null) {
+            return new HttpResponse { Body = File.ReadAllBytes(ArchivePath) };
+        }
+        return HttpResponse.Text(404, "Not Found", "");
     }
 }

@@ -4,16 +4,13 @@
 // "url;version;md5" (the MD5 of its file as hex pairs joined by '-', the form UpdateHemc computes).
 // The url, /hemc/files/<file name> on the same host, serves the file and honours "Range: bytes=N-".
 // Usage: UpdateServer.exe PORT VERSION FILE (port 0: any free port)
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.Text;
 
 namespace Stubs.UpdateServer;
 
 public class UpdateServer : IDisposable {
 
-    private readonly TcpListener m_oListener;
+    private readonly TinyHttpServer m_oServer;
 
     public UpdateServer(int nPort, string sVersion, string sFilePath) {
         Version = sVersion;
@@ -21,12 +18,10 @@ public class UpdateServer : IDisposable {
         using (var oStream = File.OpenRead(sFilePath)) {
             Md5 = BitConverter.ToString(MD5.Create().ComputeHash(oStream));
         }
-        m_oListener = new TcpListener(IPAddress.Loopback, nPort);
-        m_oListener.Start();
-        new Thread(Accept) { IsBackground = true }.Start();
+        m_oServer = new TinyHttpServer(nPort, Answer);
     }
 
-    public int Port => ((IPEndPoint)m_oListener.LocalEndpoint).Port;
+    public int Port => m_oServer.Port;
     public string Version { get; }
     public string FilePath { get; }
     /// <summary>The checksum announced with the update; a test may announce a wrong one.</summary>
@@ -42,73 +37,30 @@ public class UpdateServer : IDisposable {
     }
 
     public void Dispose() {
-        m_oListener.Stop();
+        m_oServer.Dispose();
     }
 
-    private void Accept() {
-        try {
-            while (true) {
-                TcpClient oClient = m_oListener.AcceptTcpClient();
-                new Thread(() => Serve(oClient)) { IsBackground = true }.Start();
-            }
-        } catch (SocketException) { } catch (ObjectDisposedException) { }
-    }
+    private HttpResponse Answer(HttpRequest oRequest) {
+        string sRange = oRequest.Header("Range");
+        lock (Requests) { Requests.Add(oRequest.Url + (sRange != null ? " " + sRange : "")); }
 
-    private void Serve(TcpClient oClient) {
-        using (oClient)
-        using (NetworkStream oStream = oClient.GetStream()) {
-            try {
-                var oReader = new StreamReader(oStream, Encoding.ASCII);
-                // The request target is absolute when the server is used as a proxy.
-                string[] aRequestLine = oReader.ReadLine().Split(' ');
-                var cHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                for (string sLine = oReader.ReadLine(); !string.IsNullOrEmpty(sLine); sLine = oReader.ReadLine()) {
-                    int nColon = sLine.IndexOf(':');
-                    cHeaders[sLine.Substring(0, nColon)] = sLine.Substring(nColon + 1).Trim();
-                }
-                Uri oUrl = new Uri(new Uri("http://" + (cHeaders.TryGetValue("Host", out string sHost) ? sHost : "localhost")), aRequestLine[1]);
-                cHeaders.TryGetValue("Range", out string sRange);
-                lock (Requests) { Requests.Add(oUrl + (sRange != null ? " " + sRange : "")); }
-                Answer(oStream, oUrl, sRange);
-            } catch (IOException) { }
-        }
-    }
-
-    private void Answer(Stream oStream, Uri oUrl, string sRange) {
         string sFileUrlPath = "/hemc/files/" + Path.GetFileName(FilePath);
-        string sBuild = oUrl.AbsolutePath == "/hemc/" ? Query(oUrl, "Build") : null;
+        string sBuild = oRequest.Url.AbsolutePath == "/hemc/" ? HttpRequest.Field(oRequest.Url.Query, "Build") : null;
         if (sBuild != null) {
-            string sAnswer = sBuild == Version ? "OK" : "http://" + oUrl.Authority + sFileUrlPath + ";" + Version + ";" + Md5;
-            Write(oStream, "200 OK", null, Encoding.ASCII.GetBytes(sAnswer));
-        } else if (oUrl.AbsolutePath == sFileUrlPath) {
-            byte[] aFile = File.ReadAllBytes(FilePath);
-            if (sRange == null) {
-                Write(oStream, "200 OK", null, aFile);
-            } else {
-                long lStart = long.Parse(sRange.Substring("bytes=".Length).TrimEnd('-'));
-                if (lStart >= aFile.Length) {
-                    Write(oStream, "416 Requested Range Not Satisfiable", "Content-Range: bytes */" + aFile.Length, new byte[0]);
-                } else {
-                    Write(oStream, "206 Partial Content", "Content-Range: bytes " + lStart + "-" + (aFile.Length - 1) + "/" + aFile.Length, aFile.Skip((int)lStart).ToArray());
-                }
-            }
-        } else {
-            Write(oStream, "404 Not Found", null, new byte[0]);
+            return HttpResponse.Text(200, "OK", sBuild == Version ? "OK" : "http://" + oRequest.Url.Authority + sFileUrlPath + ";" + Version + ";" + Md5);
         }
-    }
-
-    private static string Query(Uri oUrl, string sName) {
-        foreach (string sPair in oUrl.Query.TrimStart('?').Split('&')) {
-            string[] aPair = sPair.Split(new[] { '=' }, 2);
-            if (aPair.Length == 2 && aPair[0] == sName) { return Uri.UnescapeDataString(aPair[1]); }
+        if (oRequest.Url.AbsolutePath != sFileUrlPath) {
+            return HttpResponse.Text(404, "Not Found", "");
         }
-        return null;
-    }
 
-    private static void Write(Stream oStream, string sStatus, string sHeader, byte[] aBody) {
-        string sHead = "HTTP/1.1 " + sStatus + "\r\nContent-Length: " + aBody.Length + "\r\n" + (sHeader != null ? sHeader + "\r\n" : "") + "Connection: close\r\n\r\n";
-        byte[] aHead = Encoding.ASCII.GetBytes(sHead);
-        oStream.Write(aHead, 0, aHead.Length);
-        oStream.Write(aBody, 0, aBody.Length);
+        byte[] aFile = File.ReadAllBytes(FilePath);
+        if (sRange == null) {
+            return new HttpResponse { Body = aFile };
+        }
+        long lStart = long.Parse(sRange.Substring("bytes=".Length).TrimEnd('-'));
+        if (lStart >= aFile.Length) {
+            return new HttpResponse { Status = 416, Reason = "Requested Range Not Satisfiable", Headers = { "Content-Range: bytes */" + aFile.Length } };
+        }
+        return new HttpResponse { Status = 206, Reason = "Partial Content", Headers = { "Content-Range: bytes " + lStart + "-" + (aFile.Length - 1) + "/" + aFile.Length }, Body = aFile.Skip((int)lStart).ToArray() };
     }
 }

@@ -2,7 +2,7 @@
  * outside Windows. Mono finds it as libkernel32.so through LD_LIBRARY_PATH.
  * LoadLibrary loads a native library the way Mono resolves a DllImport: the path as given
  * (backslashes turned into slashes), else, for a bare "Name.dll", libName.so on the library path.
- * It returns the library's handle, or NULL when it cannot be loaded. */
+ * It returns the library's handle, or NULL when it cannot be loaded. AttachConsole: see below. */
 #include <dlfcn.h>
 #include <stdio.h>
 #include <string.h>
@@ -23,4 +23,11 @@ void *LoadLibrary(const char *name)
         handle = dlopen(alt, RTLD_NOW);
     }
     return handle;
+}
+
+/* A process here already shares its parent's terminal (standard streams are inherited), so
+ * attaching to the parent's console has nothing left to do. */
+int AttachConsole(int process_id)
+{
+    return 1;
 }
