@@ -35,8 +35,12 @@ public abstract class SocketTcpClient {
         new Thread(() => Receive(oSocket)) { IsBackground = true, Name = "SocketTcpClient.Receive" }.Start();
     }
 
+    /// <summary>
+    /// Throws SocketException when not connected.
+    /// </summary>
     public int Send(byte[] aData, int nOffset, int nSize) {
-        return m_oSocket.Send(aData, nOffset, nSize, SocketFlags.None);
+        Socket oSocket = m_oSocket ?? throw new SocketException((int)SocketError.NotConnected);
+        return oSocket.Send(aData, nOffset, nSize, SocketFlags.None);
     }
 
     public void Disconnect() {

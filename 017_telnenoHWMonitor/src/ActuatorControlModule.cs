@@ -42,10 +42,12 @@ namespace telneno.HWMonitor
 			Id = XmlValidationHelper.GetXmlAttribut(message, "Id", "");
 			TypeName = XmlValidationHelper.GetXmlAttribut(message, "TypeName", "");
 			m_sVersion = XmlValidationHelper.GetXmlAttribut(message, "Version", "");
-			m_typeId = ActuatorControlModuleType.Undefined;
-			// If parsing fails, TryParse sets m_typeId to default (VirtualACM, 0), not Undefined.
-			// The assignment just above is therefore overwritten.
-			Enum.TryParse(XmlValidationHelper.GetXmlAttribut(message, "TypeId", ""), true, out m_typeId);
+			// TryParse sets m_typeId to default (VirtualACM) when it fails, so Undefined is assigned
+			// again afterwards.
+			if (!Enum.TryParse(XmlValidationHelper.GetXmlAttribut(message, "TypeId", ""), true, out m_typeId))
+			{
+				m_typeId = ActuatorControlModuleType.Undefined;
+			}
 			Serial = XmlValidationHelper.GetXmlAttribut(message, "Serial", "");
 			Model = XmlValidationHelper.GetXmlAttribut(message, "ModelName", "");
 			Address = XmlValidationHelper.GetXmlAttribut(message, "AddressDescription", "");

@@ -9,6 +9,7 @@ namespace telneno.HWMonitor
 	public class CommunicationUnit : Composite
 	{
 		private readonly string m_sId;
+		private readonly string m_sName;
 		private string m_sAddress;
 		private bool m_bPlatFormDiscoverable;
 		private CommunicationUnitType m_typeId = CommunicationUnitType.Unknown;
@@ -18,6 +19,7 @@ namespace telneno.HWMonitor
 			: base(parent)
 		{
 			m_sId = XmlValidationHelper.GetXmlAttribut(message, "Id", "");
+			m_sName = XmlValidationHelper.GetXmlAttribut(message, "Name", "");
 			// A missing attribute defaults to "1", so a unit counts as discoverable unless it
 			// explicitly says otherwise.
 			string sData = XmlValidationHelper.GetXmlAttribut(message, "PlatformDiscoverable", "1");
@@ -58,6 +60,8 @@ namespace telneno.HWMonitor
 		}
 
 		public string Id { get { return m_sId; } }
+
+		public string Name { get { return m_sName; } }
 
 		public CommunicationUnitType TypeId
 		{

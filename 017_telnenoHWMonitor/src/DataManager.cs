@@ -315,7 +315,7 @@ namespace telneno.HWMonitor
         {
             // Replies that have attributes but no CommUnitId are dropped before the cache or the
             // tree is touched.
-            if (message.Command.Attributes != null && message.Command.Attributes["CommUnitId"] == null)
+            if (message.Command.DocumentElement.Attributes != null && message.Command.DocumentElement.Attributes["CommUnitId"] == null)
                 return;
 
             m_oGetLayoutXmlNodeList.Clear();

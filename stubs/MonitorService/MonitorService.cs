@@ -1,9 +1,13 @@
 // STAND-IN for the TELNENO monitor service, which is not part of this repository. It listens on
 // 127.0.0.1:40001 and speaks its wire: one XML message per CRLF-terminated line, requests
-// <Request Cmd="..." .../>, answers <Reply Cmd="..." ...>. It keeps the software parameters that
-// SetSoftwareParameter writes (FieldId 6000 is the platform's default mode) and answers
-// GetSoftwareParameter with them.
-// Usage: MonitorService.exe [default mode]
+// <Request Cmd="..." .../>, replies <Reply Cmd="..." ...>, notifications <Notification Type="..."/>.
+// - GetSoftwareParameter / SetSoftwareParameter (FieldId 6000 is the platform's default mode): the
+//   values that Set writes are kept and answered by Get.
+// - GetLayout, GetStatus and Enumerate are answered from a layout/status file, in the form of the
+//   HWMonitor snapshot export: <TelneNo.HWMonitor><Layout>CommUnit...</Layout><Status>CommUnit...
+//   </Status></TelneNo.HWMonitor>. When the file changes, each unit that left it is notified with
+//   <Notification Type="2" CommUnitId="..."/>, and any other change with Type="1".
+// Usage: MonitorService.exe [-m DEFAULT_MODE] [-l LAYOUT_FILE]
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -11,20 +15,27 @@ using System.Xml;
 
 namespace Stubs.MonitorService;
 
-public partial class MonitorService : IDisposable {
+public class MonitorService : IDisposable {
 
     public const int PORT = 40001;
 
     private readonly TcpListener m_oListener;
     private readonly List<NetworkStream> m_cClients = new List<NetworkStream>();
+    private readonly Timer m_oWatch;
+    private string m_sLayoutText;
 
-    public MonitorService(int nPort = PORT) {
+    public MonitorService(int nPort = PORT, string sLayoutFile = null) {
+        LayoutFile = sLayoutFile;
+        m_sLayoutText = ReadLayout();
         m_oListener = new TcpListener(IPAddress.Loopback, nPort);
         m_oListener.Start();
         new Thread(Accept) { IsBackground = true }.Start();
+        m_oWatch = new Timer(o => WatchLayout(), null, 200, 200);
     }
 
     public int Port => ((IPEndPoint)m_oListener.LocalEndpoint).Port;
+
+    public string LayoutFile { get; }
 
     /// <summary>Software parameters by field id.</summary>
     public Dictionary<string, string> SoftwareParameters { get; } = new Dictionary<string, string> { ["6000"] = "0" };
@@ -33,17 +44,16 @@ public partial class MonitorService : IDisposable {
     public List<string> Requests { get; } = new List<string>();
 
     public static void Main(string[] aArgs) {
-        using (var oService = new MonitorService()) {
-            if (aArgs.Length > 0) { oService.SoftwareParameters["6000"] = aArgs[0]; }
-            Configure(oService, aArgs);
+        int nMode = Array.IndexOf(aArgs, "-m"), nLayout = Array.IndexOf(aArgs, "-l");
+        using (var oService = new MonitorService(PORT, nLayout >= 0 ? aArgs[nLayout + 1] : null)) {
+            if (nMode >= 0) { oService.SoftwareParameters["6000"] = aArgs[nMode + 1]; }
             Console.WriteLine("Monitor service stand-in listening on 127.0.0.1:" + PORT);
             Thread.Sleep(Timeout.Infinite);
         }
     }
 
-    static partial void Configure(MonitorService oService, string[] aArgs);
-
-    public virtual void Dispose() {
+    public void Dispose() {
+        m_oWatch.Dispose();
         m_oListener.Stop();
         lock (m_cClients) {
             foreach (NetworkStream oStream in m_cClients) { oStream.Close(); }
@@ -68,7 +78,7 @@ public partial class MonitorService : IDisposable {
                 lock (Requests) { Requests.Add(sLine); }
                 var oRequest = new XmlDocument();
                 oRequest.LoadXml(sLine);
-                string sReply = Answer((XmlElement)oRequest.SelectSingleNode("Request"));
+                string sReply = Answer(oRequest.DocumentElement);
                 if (sReply != null) { Send(oStream, sReply); }
             }
         } catch (IOException) { } catch (ObjectDisposedException) { } catch (XmlException) { } finally {
@@ -92,50 +102,80 @@ public partial class MonitorService : IDisposable {
     }
 
     private string Answer(XmlElement oRequest) {
-        string sCmd = oRequest?.GetAttribute("Cmd");
-        string sField = oRequest?.GetAttribute("FieldId");
+        string sCmd = oRequest.GetAttribute("Cmd");
+        string sField = oRequest.GetAttribute("FieldId");
+        string sUnit = oRequest.GetAttribute("CommUnitId");
+        XmlElement oReply = new XmlDocument().CreateElement("Reply");
+        oReply.SetAttribute("Cmd", sCmd);
         switch (sCmd) {
             case "GetSoftwareParameter":
                 lock (SoftwareParameters) {
-                    return SoftwareParameters.TryGetValue(sField, out string sValue)
-                        ? Reply(sCmd, null, new XElementText("Field", "Id", sField, "Value", sValue))
-                        : Reply(sCmd, "Error", "1");
+                    if (!SoftwareParameters.TryGetValue(sField, out string sValue)) {
+                        oReply.SetAttribute("Error", "1");
+                        break;
+                    }
+                    XmlElement oField = (XmlElement)oReply.AppendChild(oReply.OwnerDocument.CreateElement("Field"));
+                    oField.SetAttribute("Id", sField);
+                    oField.SetAttribute("Value", sValue);
                 }
+                break;
             case "SetSoftwareParameter":
                 lock (SoftwareParameters) { SoftwareParameters[sField] = oRequest.GetAttribute("Value"); }
-                return Reply(sCmd, "Error", "0", "Value", oRequest.GetAttribute("Value"));
+                oReply.SetAttribute("Error", "0");
+                oReply.SetAttribute("Value", oRequest.GetAttribute("Value"));
+                break;
+            case "GetLayout":
+            case "GetStatus":
+                oReply.SetAttribute("CommUnitId", sUnit);
+                oReply.SetAttribute("Error", "0");
+                foreach (XmlNode oUnit in Units(sCmd == "GetLayout" ? "Layout" : "Status").Where(o => sUnit.Length == 0 || Id(o) == sUnit)) {
+                    oReply.AppendChild(oReply.OwnerDocument.ImportNode(oUnit, true));
+                }
+                break;
+            case "Enumerate":
+                oReply.SetAttribute("CommUnitId", sUnit);
+                oReply.SetAttribute("Error", Units("Layout").Any(o => sUnit.Length == 0 || Id(o) == sUnit) ? "0" : "1");
+                break;
             default:
-                return AnswerMore(oRequest);
-        }
-    }
-
-    /// <summary>Requests beyond the software parameters; none by default.</summary>
-    protected virtual string AnswerMore(XmlElement oRequest) => null;
-
-    /// <summary>A Reply element with the given attribute pairs, and a child element if any.</summary>
-    protected static string Reply(string sCmd, params object[] aContent) {
-        var oDocument = new XmlDocument();
-        XmlElement oReply = oDocument.CreateElement("Reply");
-        oReply.SetAttribute("Cmd", sCmd);
-        for (int i = 0; i < aContent.Length; i++) {
-            if (aContent[i] is XElementText oChild) {
-                oReply.InnerXml += oChild.Xml;
-            } else if (aContent[i] != null) {
-                oReply.SetAttribute((string)aContent[i], (string)aContent[i + 1]);
-                i++;
-            }
+                return null;
         }
         return oReply.OuterXml;
     }
 
-    /// <summary>An element written as text: name and attribute pairs.</summary>
-    protected class XElementText {
-        public XElementText(string sName, params string[] aAttributes) {
-            var oDocument = new XmlDocument();
-            XmlElement oElement = oDocument.CreateElement(sName);
-            for (int i = 0; i + 1 < aAttributes.Length; i += 2) { oElement.SetAttribute(aAttributes[i], aAttributes[i + 1]); }
-            Xml = oElement.OuterXml;
+    private static string Id(XmlNode oUnit) => oUnit.Attributes?["Id"]?.Value ?? "";
+
+    private string ReadLayout() {
+        try {
+            return LayoutFile != null && File.Exists(LayoutFile) ? File.ReadAllText(LayoutFile) : "";
+        } catch (IOException) {
+            return m_sLayoutText;
         }
-        public string Xml { get; }
+    }
+
+    /// <summary>The CommUnit elements of the Layout or the Status part of the file.</summary>
+    private List<XmlNode> Units(string sPart, string sText = null) {
+        var oDocument = new XmlDocument();
+        try {
+            oDocument.LoadXml(sText ?? m_sLayoutText);
+        } catch (XmlException) {
+            return new List<XmlNode>();
+        }
+        return oDocument.DocumentElement.SelectNodes(sPart + "/CommUnit").Cast<XmlNode>().ToList();
+    }
+
+    private void WatchLayout() {
+        string sText = ReadLayout();
+        if (sText == m_sLayoutText) { return; }
+        List<string> cBefore = Units("Layout").Select(Id).ToList();
+        List<string> cAfter = Units("Layout", sText).Select(Id).ToList();
+        List<string> cRemoved = cBefore.Except(cAfter).ToList();
+        m_sLayoutText = sText;
+        foreach (string sRemoved in cRemoved) {
+            Notify("<Notification Type=\"2\" CommUnitId=\"" + sRemoved + "\" />");
+        }
+        // Another change than removals: units added, or units that changed.
+        if (cRemoved.Count == 0 || cAfter.Except(cBefore).Any()) {
+            Notify("<Notification Type=\"1\" CommUnitId=\"\" />");
+        }
     }
 }
