@@ -687,7 +687,7 @@ namespace telneno.HWMonitor
                     {
                         if (child is GlobalControlDetailTable)
                         {
-                            bool bIsError = oMessage.Status == GetErrorMessage.StatusType.Active;
+                            bool bIsError = oMessage.Status == GetErrorMessage.StatusType.LOST_CONNECTION;
                             string strTitle = bIsError ? "An error has occured." : "The error is corrected.";
                             if (!growlNotifications.Contains(strTitle, oMessage.Message))
                             {

@@ -26,7 +26,7 @@ namespace telneno.HWMonitor
         private readonly Actuator oActuator;
         private double nLeft = 0;
 
-        private Component.eAlarmColor oLastColor = Component.eAlarmColor.Undefined;
+        private Component.eAlarmColor oLastColor = Component.eAlarmColor.UnDefined;
 
         public ActuatorOverview(Actuator oActuator)
         {

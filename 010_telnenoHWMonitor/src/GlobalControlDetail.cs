@@ -95,7 +95,7 @@ namespace telneno.HWMonitor
             m_oPlatform = oPlatform;
             // The status starts as Undefined. The Status setter ignores unchanged values, so the
             // first real colour always redraws.
-            m_globalStatus = Component.eAlarmColor.Undefined;
+            m_globalStatus = Component.eAlarmColor.UnDefined;
    
             // Initialize runs from the base constructor, before the derived constructor body. It
             // must create the named parts that ApplyChanges and the status code later use.
@@ -220,37 +220,37 @@ namespace telneno.HWMonitor
         {
             switch (m_eConfiguration)
             {
-                case Platform.EConfiguration.Config_1:
+                case Platform.EConfiguration.e1:
                     BtnBackground.ImgNormal = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/1_BTN_Shema.PNG"));
                     BtnBackground.ImgDown = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/1_Down_BTN_Shema.PNG"));
                     BtnBackground.ImgOver = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/1_Over_BTN_Shema.PNG"));
                     break;
 
-                case Platform.EConfiguration.Config1_2:
+                case Platform.EConfiguration.e1Front2Back:
                     BtnBackground.ImgNormal = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/1_2_BTN_Shema.PNG"));
                     BtnBackground.ImgDown = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/1_2_Down_BTN_Shema.PNG"));
                     BtnBackground.ImgOver = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/1_2_Over_BTN_Shema.PNG"));
                     break;
                 
-                case Platform.EConfiguration.Config0_2:
+                case Platform.EConfiguration.e2Back:
                     BtnBackground.ImgNormal = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/0_2_BTN_Shema.PNG"));
                     BtnBackground.ImgDown = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/0_2_Down_BTN_Shema.PNG"));
                     BtnBackground.ImgOver = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/0_2_Over_BTN_Shema.PNG"));
                     break;
                 
-                case Platform.EConfiguration.Config2_0:
+                case Platform.EConfiguration.e2Front:
                     BtnBackground.ImgNormal = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_0_BTN_Shema.PNG"));
                     BtnBackground.ImgDown = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_0_Down_BTN_Shema.PNG"));
                     BtnBackground.ImgOver = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_0_Over_BTN_Shema.PNG"));
                     break;
                 
-                case Platform.EConfiguration.Config2_1:
+                case Platform.EConfiguration.e2Front1Back:
                     BtnBackground.ImgNormal = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_1_BTN_Shema.PNG"));
                     BtnBackground.ImgDown = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_1_Down_BTN_Shema.PNG"));
                     BtnBackground.ImgOver = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_1_Over_BTN_Shema.PNG"));
                     break;
                 
-                case Platform.EConfiguration.Config2_2:
+                case Platform.EConfiguration.e2Front2Back:
                     BtnBackground.ImgNormal = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_2_BTN_Shema.PNG"));
                     BtnBackground.ImgDown = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_2_Down_BTN_Shema.PNG"));
                     BtnBackground.ImgOver = new BitmapImage(new Uri("pack://application:,,,/HWMonitor.Control;component/Resources/2_2_Over_BTN_Shema.PNG"));
@@ -270,7 +270,7 @@ namespace telneno.HWMonitor
         /// This is wired to the background button's MouseDown in the derived tile's XAML and turns
         /// it into the Selected routed event.
         /// </summary>
-        private void OnSelectedEvent(object sender, MouseButtonEventArgs e)
+        protected void OnSelectedEvent(object sender, MouseButtonEventArgs e)
         {
             this.RaiseEvent(new RoutedEventArgs(GlobalControlDetail.SelectedEvent, this));
         }

@@ -61,7 +61,7 @@ namespace telneno.HWMonitor
 
                 // A virtual platform or one without a known configuration shows the parent's state
                 // instead of its own.
-                if (this.Platform.IsVirtual || this.Platform.GetConfiguration == Platform.EConfiguration.Undefined)
+                if (this.Platform.IsVirtual || this.Platform.GetConfiguration == Platform.EConfiguration.eUnDefined)
             {
                 m_oLblError.Content = parent.OverallState.Description;
             }

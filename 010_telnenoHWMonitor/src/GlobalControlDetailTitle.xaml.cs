@@ -106,7 +106,7 @@ namespace telneno.HWMonitor
             }
 
             // Update platform's state description
-            if (Platform.IsVirtual || Platform.GetConfiguration == Platform.EConfiguration.Main)
+            if (Platform.IsVirtual || Platform.GetConfiguration == Platform.EConfiguration.eUnDefined)
             {
                 m_oLblError.Content = oLocalParent.OverallState.Description;
             }

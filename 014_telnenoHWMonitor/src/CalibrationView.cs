@@ -51,9 +51,9 @@ namespace telneno.HWMonitor
             HelixViewport3D oViewport3D,
             bool bShowBoxOverview,
             Label m_LblMessage,
-            Button m_BtnNext,
-            Button m_BtnPrevious,
-            Button m_BtnCancel,
+            System.Windows.Controls.Button m_BtnNext,
+            System.Windows.Controls.Button m_BtnPrevious,
+            System.Windows.Controls.Button m_BtnCancel,
             IMotionServiceWrapper m_oMotionServiceWrapper)
             : base(oSelectedPlatform, m_oTabItem, oViewport3D, bShowBoxOverview)
         {
@@ -263,7 +263,7 @@ namespace telneno.HWMonitor
         private bool Next()
         {
             // Demande de mouvement des actionneurs
-            EMotionServiceTestErrorType result = EMotionServiceTestErrorType.ePlatformUnknown;
+            EMotionServiceTestErrorType result = EMotionServiceTestErrorType.UNKNOWN_ERROR;
 
             switch (oState)
             {
@@ -286,10 +286,10 @@ namespace telneno.HWMonitor
                             {
                                 switch (result)
                                 {
-                                    case EMotionServiceTestErrorType.eOK:
+                                    case EMotionServiceTestErrorType.SUCCESS:
                                     // A stroke limitation still lets the silent test go ahead, in
                                     // the same way as eOK.
-                                    case EMotionServiceTestErrorType.ePlatformStrokeLimitation:
+                                    case EMotionServiceTestErrorType.NO_TEST_REQUIRED:
                                         {
                                             SilentTest();
                                             return true;
@@ -324,8 +324,8 @@ namespace telneno.HWMonitor
                 {
                     switch (result)
                     {
-                        case EMotionServiceTestErrorType.eOK:
-                        case EMotionServiceTestErrorType.ePlatformStrokeLimitation:
+                        case EMotionServiceTestErrorType.SUCCESS:
+                        case EMotionServiceTestErrorType.NO_TEST_REQUIRED:
                             {
                                 SilentTest();
                                 return true;
@@ -353,7 +353,7 @@ namespace telneno.HWMonitor
                                                                     nCountActuator,
                                                                     oIterator.Current.Value.Actuator.Location.IndexMotion,
                                                                     true);
-            if (result != EMotionServiceTestErrorType.eOK)
+            if (result != EMotionServiceTestErrorType.SUCCESS)
             {
                 SetFail();
                 return false;
@@ -381,7 +381,7 @@ namespace telneno.HWMonitor
 
             // ePlatformUnknown means no test was sent, and the caller falls through to the next
             // step instead of showing a silent test or a failure.
-            return oResult != EMotionServiceTestErrorType.ePlatformUnknown;
+            return oResult != EMotionServiceTestErrorType.UNKNOWN_ERROR;
         }
 
         private void SetFail()
@@ -510,9 +510,9 @@ namespace telneno.HWMonitor
 
         private Dictionary<int, Actuator3D>.Enumerator oIterator;
 
-        private readonly Button m_BtnCancel;
-        private readonly Button m_BtnNext;
-        private readonly Button m_BtnPrevious;
+        private readonly System.Windows.Controls.Button m_BtnCancel;
+        private readonly System.Windows.Controls.Button m_BtnNext;
+        private readonly System.Windows.Controls.Button m_BtnPrevious;
         private readonly Label m_LblMessage;
 
         private int nPost;

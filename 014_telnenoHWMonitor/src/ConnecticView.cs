@@ -101,7 +101,7 @@ namespace telneno.HWMonitor
       oImage.DecodePixelWidth = 20;
       oImage.DecodePixelHeight = 20;
       oImage.EndInit();
-      oDictBitmap.Add(Component.eAlarmColor.GREEN, oImage);
+      oDictBitmap.Add(Component.eAlarmColor.Green, oImage);
 
       System.Windows.Media.Imaging.BitmapImage oImageRed = new System.Windows.Media.Imaging.BitmapImage();
       oImageRed.BeginInit();
@@ -109,7 +109,7 @@ namespace telneno.HWMonitor
       oImageRed.DecodePixelWidth = 20;
       oImageRed.DecodePixelHeight = 20;
       oImageRed.EndInit();
-      oDictBitmap.Add(Component.eAlarmColor.RED, oImageRed);
+      oDictBitmap.Add(Component.eAlarmColor.Red, oImageRed);
 
       System.Windows.Media.Imaging.BitmapImage oImageYellow = new System.Windows.Media.Imaging.BitmapImage();
       oImageYellow.BeginInit();
@@ -117,7 +117,7 @@ namespace telneno.HWMonitor
       oImageYellow.DecodePixelWidth = 20;
       oImageYellow.DecodePixelHeight = 20;
       oImageYellow.EndInit();
-      oDictBitmap.Add(Component.eAlarmColor.YELLOW, oImageYellow);
+      oDictBitmap.Add(Component.eAlarmColor.Yellow, oImageYellow);
 
       System.Windows.Media.Imaging.BitmapImage oImageOff = new System.Windows.Media.Imaging.BitmapImage();
       oImageOff.BeginInit();
@@ -125,7 +125,7 @@ namespace telneno.HWMonitor
       oImageOff.DecodePixelWidth = 20;
       oImageOff.DecodePixelHeight = 20;
       oImageOff.EndInit();
-      oDictBitmap.Add(Component.eAlarmColor.BLACK, oImageOff);
+      oDictBitmap.Add(Component.eAlarmColor.Black, oImageOff);
     }
 
     /// <summary>
@@ -261,7 +261,7 @@ namespace telneno.HWMonitor
       {
         header.Children.RemoveAt(0);
         System.Windows.Controls.Image oImage = new System.Windows.Controls.Image();
-        oImage.Source = oDictBitmap[Component.eAlarmColor.GREEN];
+        oImage.Source = oDictBitmap[Component.eAlarmColor.Green];
         header.Children.Insert(0, oImage);
         ((InfoTree)parentItem.Tag).IsAlertMaster = false;
 
@@ -318,8 +318,8 @@ namespace telneno.HWMonitor
 
         if (bDisconnect)
         {
-          oImage.Source = oDictBitmap[Component.eAlarmColor.BLACK];
-          SetAlarmParent(item, Component.eAlarmColor.BLACK);
+          oImage.Source = oDictBitmap[Component.eAlarmColor.Black];
+          SetAlarmParent(item, Component.eAlarmColor.Black);
         }
         else
         {
@@ -346,7 +346,7 @@ namespace telneno.HWMonitor
       System.Windows.Controls.Image imageAlarm = new System.Windows.Controls.Image();
       // Alarm entries are always red while connected, whatever the component's own colour is, and
       // black while disconnected.
-      imageAlarm.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.BLACK] : oDictBitmap[Component.eAlarmColor.RED];
+      imageAlarm.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.Black] : oDictBitmap[Component.eAlarmColor.Red];
 
       System.Windows.Controls.Label labelValue = new System.Windows.Controls.Label();
       labelValue.Content = string.Format(CultureInfo.InvariantCulture, "{0}", sAlarmName);
@@ -366,7 +366,7 @@ namespace telneno.HWMonitor
     private System.Windows.Controls.TreeViewItem addComUnitItem(System.Windows.Controls.TreeViewItem parentItem, CommunicationUnit comUnitObject)
     {
       System.Windows.Controls.Image comUnitImage = new System.Windows.Controls.Image();
-      comUnitImage.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.BLACK] : oDictBitmap[comUnitObject.GetAlarmColor()];
+      comUnitImage.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.Black] : oDictBitmap[comUnitObject.GetAlarmColor()];
 
       System.Windows.Controls.Label labelCU = new System.Windows.Controls.Label();
       labelCU.Content = string.Format(CultureInfo.InvariantCulture, "Motion Player: {0}, Type: {1}", comUnitObject.Name, comUnitObject.TypeName);
@@ -384,7 +384,7 @@ namespace telneno.HWMonitor
     private System.Windows.Controls.TreeViewItem addPlatformItem(System.Windows.Controls.TreeViewItem parentItem, Platform platformObject)
     {
       System.Windows.Controls.Image platformImage = new System.Windows.Controls.Image();
-      platformImage.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.BLACK] : oDictBitmap[platformObject.GetAlarmColor()];
+      platformImage.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.Black] : oDictBitmap[platformObject.GetAlarmColor()];
 
       System.Windows.Controls.Label labelCU = new System.Windows.Controls.Label();
       labelCU.Content = string.Format(CultureInfo.InvariantCulture, "Platform Index: {0}", platformObject.Index);
@@ -401,11 +401,11 @@ namespace telneno.HWMonitor
       // An undefined configuration is shown as a synthetic red alarm child even when the platform
       // reports no alarms. Because it is keyed by the label "Platform Undefined", merges match it
       // like any other alarm.
-      if (platformObject.GetConfiguration == Platform.EConfiguration.UNDEFINED)
+      if (platformObject.GetConfiguration == Platform.EConfiguration.eUnDefined)
       {
         ((InfoTree)p.Tag).IsAlertMaster = true;
         p.Items.Add(AddAlarmItem(mySolidColorBrush, "Platform Undefined"));
-        SetAlarmParent(p, Component.eAlarmColor.RED);
+        SetAlarmParent(p, Component.eAlarmColor.Red);
       }
       return p;
     }
@@ -413,7 +413,7 @@ namespace telneno.HWMonitor
     private System.Windows.Controls.TreeViewItem addACMItem(System.Windows.Controls.TreeViewItem parentItem, ActuatorControlModule ACMObject)
     {
       System.Windows.Controls.Image acmImage = new System.Windows.Controls.Image();
-      acmImage.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.BLACK] : oDictBitmap[ACMObject.GetAlarmColor()];
+      acmImage.Source = bDisconnect ? oDictBitmap[Component.eAlarmColor.Black] : oDictBitmap[ACMObject.GetAlarmColor()];
 
       System.Windows.Controls.Label labelACM = new System.Windows.Controls.Label();
       labelACM.Content = string.Format(CultureInfo.InvariantCulture, "Interface Index: {0}, Type: {1}", ACMObject.Index, ACMObject.TypeName);
@@ -438,7 +438,7 @@ namespace telneno.HWMonitor
 
       if (bDisconnect)
       {
-        actuatorImage.Source = oDictBitmap[Component.eAlarmColor.BLACK];
+        actuatorImage.Source = oDictBitmap[Component.eAlarmColor.Black];
       }
       else
       {
@@ -722,7 +722,7 @@ namespace telneno.HWMonitor
               {
                 // A newly added branch that holds an alarm turns every ancestor's light red, or
                 // black while disconnected, however severe the component's own colour is.
-                SetAlarmParent(oTreeViewItem, bDisconnect ? Component.eAlarmColor.BLACK : Component.eAlarmColor.RED);
+                SetAlarmParent(oTreeViewItem, bDisconnect ? Component.eAlarmColor.Black : Component.eAlarmColor.Red);
               }
             }
           }

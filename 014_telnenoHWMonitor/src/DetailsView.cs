@@ -208,7 +208,7 @@ namespace telneno.HWMonitor
             // Column sets built while the configuration was Unknown can come out empty because
             // there were no children yet. Once the configuration is known, any grid without
             // columns is rebuilt before the rows are merged.
-            if (oSelectedPlatform.GetConfiguration != Platform.EConfiguration.Unknown &&
+            if (oSelectedPlatform.GetConfiguration != Platform.EConfiguration.eUnDefined &&
                 (m_oAcmGrid.Columns.Count == 0 ||
                  m_oActuatorGrid.Columns.Count == 0 ||
                  m_oPlatformGrid.Columns.Count == 0))

@@ -177,9 +177,8 @@ namespace telneno.HWMonitor
                 // RowPanel fields
                 FillFields(oCom, ref m_oComUnitFields);
 
-                // Platform rows are shown only for a configured platform or for the D3SP4D and
-                // D3SPTP unit types.
-                if (oSelectedPlatform.GetConfiguration != Platform.EConfiguration.None || oCom.TypeId == CommunicationUnitType.D3SP4D || oCom.TypeId == CommunicationUnitType.D3SPTP)
+                // Platform rows are shown only for a configured platform or for a Scorpion unit.
+                if (oSelectedPlatform.GetConfiguration != Platform.EConfiguration.eUnDefined || oCom.TypeId == CommunicationUnitType.Scorpion)
                 {
                     FillFields(oSelectedPlatform, ref m_oPlatformFields);
                 }

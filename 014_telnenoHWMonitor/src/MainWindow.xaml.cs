@@ -9,6 +9,7 @@ using System.Configuration;
 using DevicePanelUI.External;
 using HWMonitor.Network;
 using HWMonitor.Network.Message;
+using Dev.Base;
 
 namespace telneno.HWMonitor
 {
@@ -151,7 +152,7 @@ namespace telneno.HWMonitor
         {
             // Reacts only to removal of this window's platform, and only when that platform still
             // has a configuration other than NONE.
-            if (oPlatform.Guid.Equals(GetPlatform.Guid) && (oPlatform.GetConfiguration != Platform.EConfiguration.NONE))
+            if (oPlatform.Guid.Equals(GetPlatform.Guid) && (oPlatform.GetConfiguration != Platform.EConfiguration.eUnDefined))
             {
                 // The event may be raised off the UI thread, so closing is marshalled to the
                 // application dispatcher.
@@ -343,7 +344,7 @@ namespace telneno.HWMonitor
                 EMotionServiceTestErrorType eTestResult = m_oMotionServiceWrapper.TestDevice(oCommunicationUnit.Id);
                 // A failed start is retried once after 100 ms, and only the second result picks
                 // the message.
-                if (eTestResult != EMotionServiceTestErrorType.NONE)
+                if (eTestResult != EMotionServiceTestErrorType.SUCCESS)
                 {
                     Thread.Sleep(100);
                     eTestResult = m_oMotionServiceWrapper.TestDevice(oCommunicationUnit.Id);
@@ -351,21 +352,21 @@ namespace telneno.HWMonitor
                     string ErrorMessageToShow = null;
                     switch (eTestResult)
                     {
-                        case EMotionServiceTestErrorType.COCKPIT_DISCONNECTED:
-                        case EMotionServiceTestErrorType.COMM_UNIT_DISCONNECTED:
+                        case EMotionServiceTestErrorType.MOTION_SESSION_CAN_NOT_BE_CREATED:
+                        case EMotionServiceTestErrorType.DEVICE_CAN_NOT_BE_SELECTED:
                             ErrorMessageToShow = ERROR_CONNECT_TO_DEVICE;
                             break;
-                        case EMotionServiceTestErrorType.DEVICE_CANNOT_START:
+                        case EMotionServiceTestErrorType.STREAM_CAN_NOT_START:
                             ErrorMessageToShow = ERROR_DEVICE_CAN_NOT_START;
                             break;
-                        case EMotionServiceTestErrorType.DEVICE_IN_USE:
+                        case EMotionServiceTestErrorType.SESSION_ALREADY_IN_USE:
                             ErrorMessageToShow = ERROR_DEVICE_IN_USE;
                             break;
                         case EMotionServiceTestErrorType.DEVICE_NOT_FOUND:
                             ErrorMessageToShow = ERROR_DEVICE_NOT_FOUND;
                             break;
                         // The retry succeeded, so no message is shown.
-                        case EMotionServiceTestErrorType.NONE:
+                        case EMotionServiceTestErrorType.SUCCESS:
                             //Do not show any message box. Continue executation.
                             break;
                         default:
@@ -559,9 +560,9 @@ namespace telneno.HWMonitor
                     {
                         // A NONE configuration disables the switch. Any other configuration
                         // enables it.
-                        if (m_oBtnSwitch.Enable != (oValueConfig == Platform.EConfiguration.NONE ? false : true))
+                        if (m_oBtnSwitch.Enable != (oValueConfig == Platform.EConfiguration.eUnDefined ? false : true))
                         {
-                            m_oBtnSwitch.Enable = (oValueConfig == Platform.EConfiguration.NONE ? false : true);
+                            m_oBtnSwitch.Enable = (oValueConfig == Platform.EConfiguration.eUnDefined ? false : true);
                         }
                         // Location test needs an enabled switch and no propagated alarm. Test
                         // additionally needs no request in flight and a local server.

@@ -51,7 +51,7 @@ namespace telneno.HWMonitor
                 {
                     bDisconnect = value;
                     // The light is rebuilt so its colour follows the connection state.
-                    Light(oSelectedPlatform.GetConfiguration != Platform.EConfiguration.eUndefined);
+                    Light(oSelectedPlatform.GetConfiguration != Platform.EConfiguration.eUnDefined);
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace telneno.HWMonitor
 
             m_eConfiguration = oSelectedPlatform.GetConfiguration;
             oBackgroundWorker = new BackgroundWorker {WorkerSupportsCancellation = true};
-            if (m_eConfiguration == Platform.EConfiguration.eUndefined)
+            if (m_eConfiguration == Platform.EConfiguration.eUnDefined)
                 oBackgroundWorker.DoWork += RunUndefined;
             else
             {
@@ -166,7 +166,7 @@ namespace telneno.HWMonitor
             currentPlane3D = new Plane3DModel();
             // The mono plane collapses to a line along Z at X = 0, since one actuator cannot tilt
             // it sideways.
-            if (m_eConfiguration == Platform.EConfiguration.eMono)
+            if (m_eConfiguration == Platform.EConfiguration.e1)
                 currentPlane3D.Init(new Point3D(0.0, 0.2, -3), new Point3D(0, 0, -3), new Point3D(0, 0, 3), new Point3D(0, 0, 3), m_eConfiguration, false);
             else
                 currentPlane3D.Init(new Point3D(-3, 0.2, -3), new Point3D(3, 0.2, -3), new Point3D(-3, 0.2, 3), new Point3D(3, 0.2, 3), m_eConfiguration, false);
@@ -177,10 +177,10 @@ namespace telneno.HWMonitor
         {
             switch (m_eConfiguration)
             {
-                case Platform.EConfiguration.eFakeVSplit:
+                case Platform.EConfiguration.e2Front:
                     CreatePivot(0, -1);
                     break;
-                case Platform.EConfiguration.eVSplit:
+                case Platform.EConfiguration.e2Back:
                     CreatePivot(0, 2);
                     break;
             }
@@ -188,7 +188,7 @@ namespace telneno.HWMonitor
 
         private void DrawText()
         {
-            if (m_eConfiguration != Platform.EConfiguration.eMono)
+            if (m_eConfiguration != Platform.EConfiguration.e1)
             {
                 m_oListText.Add(new Point3D(-1, 0, 0), WriteText("Left", -4, 2, 0));
                 m_oListText.Add(new Point3D(1, 0, 0), WriteText("Right", 4, 2, 0));
@@ -399,7 +399,7 @@ namespace telneno.HWMonitor
             while (bRunThread)
             {
                 m_eConfiguration = oSelectedPlatform.GetConfiguration;
-                if (m_eConfiguration != Platform.EConfiguration.eUndefined)
+                if (m_eConfiguration != Platform.EConfiguration.eUnDefined)
                 {
                     Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                     {
@@ -463,7 +463,7 @@ namespace telneno.HWMonitor
             {
                 try
                 {
-                    Light(m_eConfiguration != Platform.EConfiguration.eUndefined);
+                    Light(m_eConfiguration != Platform.EConfiguration.eUnDefined);
                 }
                 catch (Exception e)
                 {
@@ -480,7 +480,7 @@ namespace telneno.HWMonitor
                     try
                     {
                         var oNewConfigurtation = oSelectedPlatform.GetConfiguration;
-                        if (oNewConfigurtation != Platform.EConfiguration.eUndefined)
+                        if (oNewConfigurtation != Platform.EConfiguration.eUnDefined)
                         {
                             // Set 3 Point from 3DModel
                             var oFrontLeftPoint3D = new Point3D(currentPlane3D.FrontLeft.X, currentPlane3D.FrontLeft.Y - 0.25, currentPlane3D.FrontLeft.Z);
@@ -566,7 +566,7 @@ namespace telneno.HWMonitor
         {
             switch (m_eConfiguration)
             {
-                case Platform.EConfiguration.eMono:
+                case Platform.EConfiguration.e1:
                     // A single actuator moves the whole seat, so all four corners collapse onto
                     // the centre point.
                     if (nCount != 1)
@@ -580,7 +580,7 @@ namespace telneno.HWMonitor
                     }
                     break;
                 case 
-                    Platform.EConfiguration.eFakeVSplit:
+                    Platform.EConfiguration.e2Front:
                     if (nCount != 2)
                         haveError = true;
                     else
@@ -591,7 +591,7 @@ namespace telneno.HWMonitor
                         SetAtuatorWithPlane(ref oBackLeftPoint3D, ref oBackRightPoint3D, oFrontLeftPoint3D, oFrontRightPoint3D, 0.0, 0.5, 3);
                     }
                     break;
-                case Platform.EConfiguration.ePivot:
+                case Platform.EConfiguration.e2Front1Back:
                     if (nCount != 3)
                         haveError = true;
                     else
@@ -601,7 +601,7 @@ namespace telneno.HWMonitor
                         SetAtuatorWithPlane(ref oBackLeftPoint3D, ref oBackRightPoint3D, oFrontLeftPoint3D, oFrontRightPoint3D, oCenterPoint3D.X, oCenterPoint3D.Y, oCenterPoint3D.Z);
                     }
                     break;
-                case Platform.EConfiguration.eVSplit:
+                case Platform.EConfiguration.e2Back:
                     if (nCount != 2)
                         haveError = true;
                     else
@@ -612,7 +612,7 @@ namespace telneno.HWMonitor
                         SetAtuatorWithPlane(ref oFrontLeftPoint3D, ref oFrontRightPoint3D, oBackLeftPoint3D, oBackRightPoint3D, 0.0, 0.5, -3);
                     }
                     break;
-                case Platform.EConfiguration.eUnSplit:
+                case Platform.EConfiguration.e1Front2Back:
                     if (nCount != 3)
                         haveError = true;
                     else
@@ -620,7 +620,7 @@ namespace telneno.HWMonitor
                         SetAtuatorWithPlane(ref oFrontLeftPoint3D, ref oFrontRightPoint3D, oBackLeftPoint3D, oBackRightPoint3D, oCenterPoint3D.X, oCenterPoint3D.Y, oCenterPoint3D.Z);
                     }
                     break;
-                case Platform.EConfiguration.eQuad:
+                case Platform.EConfiguration.e2Front2Back:
                     // All four corners are measured directly, so only the count is checked.
                     if (nCount != 4)
                         haveError = true;
@@ -813,7 +813,7 @@ namespace telneno.HWMonitor
             // The light is only rebuilt when the configuration actually changes.
             if (oNewConfigurtation == m_eConfiguration) return;
             m_eConfiguration = oNewConfigurtation;
-            Light(m_eConfiguration != Platform.EConfiguration.eUndefined);
+            Light(m_eConfiguration != Platform.EConfiguration.eUnDefined);
         }
 
         private static void SetAtuatorWithPlane(ref Point3D oSearchLeftPoint3D, ref Point3D oSearchRightPoint3D, Point3D oKnowLeftPoint3D, Point3D oKnowRightPoint3D, double X, double Y, double Z)
@@ -903,7 +903,7 @@ namespace telneno.HWMonitor
 
             RefreshActuatorOverview();
 
-            Light(oSelectedPlatform.GetConfiguration != Platform.EConfiguration.eUndefined);
+            Light(oSelectedPlatform.GetConfiguration != Platform.EConfiguration.eUnDefined);
         }
 
         private void Light(bool bOn)

@@ -16,7 +16,8 @@ namespace telneno.HWMonitor
         #region Enum
 
         /// <summary>
-        /// Colour shown for a node. GetAlarmColor only ever returns Green, Yellow or Red.
+        /// Colour shown for a node. GetAlarmColor only ever returns Green, Yellow or Red; the windows
+        /// show Black while the connection with the service is lost.
         /// </summary>
         public enum eAlarmColor
         {
@@ -24,7 +25,8 @@ namespace telneno.HWMonitor
             Green = 1,
             Yellow = 2,
             Red = 3,
-            UnDefined = 4
+            UnDefined = 4,
+            Black = 5
         }
 
         #endregion // Enum

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace telneno.HWMonitor
+{
+    public partial class App : Application
+    {
+    }
+}
