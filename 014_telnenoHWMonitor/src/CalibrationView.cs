@@ -287,8 +287,8 @@ namespace telneno.HWMonitor
                                 switch (result)
                                 {
                                     case EMotionServiceTestErrorType.SUCCESS:
-                                    // A stroke limitation still lets the silent test go ahead, in
-                                    // the same way as eOK.
+                                    // A stroke limitation (NO_TEST_REQUIRED) still lets the silent test go ahead, in
+                                    // the same way as SUCCESS.
                                     case EMotionServiceTestErrorType.NO_TEST_REQUIRED:
                                         {
                                             SilentTest();
@@ -379,7 +379,7 @@ namespace telneno.HWMonitor
                                                                     oIterator.Current.Value.Actuator.Location.IndexMotion,
                                                                     false);
 
-            // ePlatformUnknown means no test was sent, and the caller falls through to the next
+            // UNKNOWN_ERROR means no test was sent, and the caller falls through to the next
             // step instead of showing a silent test or a failure.
             return oResult != EMotionServiceTestErrorType.UNKNOWN_ERROR;
         }

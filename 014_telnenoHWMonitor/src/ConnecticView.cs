@@ -84,7 +84,7 @@ namespace telneno.HWMonitor
 
     /// <summary>
     /// This loads the four status lights once, decoded at 20×20. Each call to Activate reuses the
-    /// same dictionary. The keys cover only GREEN, RED, YELLOW and BLACK, so any other colour
+    /// same dictionary. The keys cover only Green, Red, Yellow and Black, so any other colour
     /// returned by GetAlarmColor would throw KeyNotFoundException.
     /// </summary>
     private void InitImage()

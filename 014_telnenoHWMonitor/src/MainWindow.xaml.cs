@@ -151,7 +151,7 @@ namespace telneno.HWMonitor
         private void DataManager_PlatformRemovedEvent(object sender, Platform oPlatform)
         {
             // Reacts only to removal of this window's platform, and only when that platform still
-            // has a configuration other than NONE.
+            // has a configuration other than eUnDefined.
             if (oPlatform.Guid.Equals(GetPlatform.Guid) && (oPlatform.GetConfiguration != Platform.EConfiguration.eUnDefined))
             {
                 // The event may be raised off the UI thread, so closing is marshalled to the
@@ -558,7 +558,7 @@ namespace telneno.HWMonitor
                 {
                     try
                     {
-                        // A NONE configuration disables the switch. Any other configuration
+                        // An eUnDefined configuration disables the switch. Any other configuration
                         // enables it.
                         if (m_oBtnSwitch.Enable != (oValueConfig == Platform.EConfiguration.eUnDefined ? false : true))
                         {

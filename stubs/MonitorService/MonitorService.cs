@@ -66,7 +66,7 @@ public class MonitorService : IDisposable {
                 TcpClient oClient = m_oListener.AcceptTcpClient();
                 new Thread(() => Serve(oClient.GetStream())) { IsBackground = true }.Start();
             }
-        } catch (SocketException) { } catch (ObjectDisposedException) { }
+        } catch (SocketException) { } catch (ObjectDisposedException) { } catch (InvalidOperationException) { }
     }
 
     private void Serve(NetworkStream oStream) {

@@ -72,7 +72,7 @@ public sealed class TinyHttpServer : IDisposable {
                 TcpClient oClient = m_oListener.AcceptTcpClient();
                 new Thread(() => Serve(oClient)) { IsBackground = true }.Start();
             }
-        } catch (SocketException) { } catch (ObjectDisposedException) { }
+        } catch (SocketException) { } catch (ObjectDisposedException) { } catch (InvalidOperationException) { }
     }
 
     private void Serve(TcpClient oClient) {

@@ -8,8 +8,8 @@ namespace telneno.HWMonitor
     /// <summary>
     /// The connection with the monitor service. Its address, port and service name come from the
     /// program's settings (ServerIpAddress, ServerPort, ServiceName). Once Init has connected, a
-    /// background thread asks for the status every second, or every 100 ms while
-    /// RealTimePeriodicStatusEnabled, and connects again when the connection was lost.
+    /// background thread asks for the layout, then for the status every second, or every 100 ms
+    /// while RealTimePeriodicStatusEnabled, and connects again when the connection was lost.
     /// </summary>
     public class CommunicationController
     {
@@ -55,13 +55,13 @@ namespace telneno.HWMonitor
         public int Port { get; }
 
         /// <summary>
-        /// Connects, asks for the layout and starts the periodic status. Throws SocketException when
-        /// the service cannot be reached.
+        /// Connects and starts the periodic requests, whose first one, a period later, asks for the
+        /// layout: the handlers registered after Init get it. Throws SocketException when the
+        /// service cannot be reached.
         /// </summary>
         public void Init()
         {
             GetTcpClient.Connect(IPAddress.Parse(IpAddress), Port);
-            UpdateLayout("");
             if (m_oStatusThread == null)
             {
                 m_oStatusThread = new Thread(RunPeriodicStatus) { IsBackground = true, Name = "HWMonitor status" };
@@ -104,11 +104,16 @@ namespace telneno.HWMonitor
 
         private void RunPeriodicStatus()
         {
+            bool bLayoutRequested = false;
             while (!m_oStopEvent.WaitOne(RealTimePeriodicStatusEnabled ? REAL_TIME_STATUS_PERIOD_MS : STATUS_PERIOD_MS))
             {
                 if (GetTcpClient.Connected)
                 {
-                    UpdateStatus("");
+                    if (bLayoutRequested)
+                        UpdateStatus("");
+                    else
+                        UpdateLayout("");
+                    bLayoutRequested = true;
                     continue;
                 }
 
