@@ -28,7 +28,7 @@ namespace telneno.InputDeviceDB
         /// </summary>
         static readonly object m_oLockObj = new object();
 
-        public int Type { get; set; } = 1;
+        public eProfileType Type { get; set; } = eProfileType.Template;
         public string Id { get; set; }
         public string Name { get; set; }
         public string Note { get; set; }

@@ -14,7 +14,7 @@ namespace telneno.InputDeviceDB
         /// <summary>
         /// Property names are written camel-case, so Type becomes "type" on the way out.
         /// </summary>
-        public static string ObjectToJson<T>(T oValue, Formatting oFormatting = Formatting.None)
+        public static string ObjectToJson<T>(this T oValue, Formatting oFormatting = Formatting.None)
         {
             return JsonConvert.SerializeObject(oValue, new JsonSerializerSettings
             {
@@ -29,7 +29,7 @@ namespace telneno.InputDeviceDB
         /// <summary>
         /// Load Source , Formating and return it
         /// </summary>
-        public static string JsonFormating<T>(string sValue)
+        public static string JsonFormating<T>(this string sValue)
         {
             T oData = JsonToObject<T>(sValue); /// Format!
             // Called with the default, so the output is compact camel-case JSON whatever the
@@ -39,12 +39,6 @@ namespace telneno.InputDeviceDB
     }
 
 
-
-    public class TriggerAction
-    {
-        public int Type { get; set; }
-        public string Name { get; set; }
-    }
 
     public enum eProfileType
     { 

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace telneno.InputDeviceDB
 {
-    public class BindingInput
+    public partial class BindingInput
     {
         public event EventHandler<KeyValuePair<int, InputMapping>[]> InputEvent;
         public event EventHandler<Dictionary<int, InputDeviceInfo.InputDeviceIdentificationManaged>> DevicesUpdatedEvent;
@@ -437,12 +437,12 @@ namespace telneno.InputDeviceDB
         /// Besides reading the mode, this overwrites m_bVuMeterActive, so meter events stay gated
         /// to adaptive mode until SetVuMeter is called again.
         /// </summary>
-        public static bool IsAdaptiveGamingActive() { m_bVuMeterActive = (int)InputModeControlHelper.GetMode() == (int)InputMode.AdaptiveGaming; return m_bVuMeterActive; }
+        public static bool IsAdaptiveGamingActive() { m_bVuMeterActive = (int)InputModeControlHelper.GetMode() == (int)InputMode.Idhc; return m_bVuMeterActive; }
         /// <summary>
         /// SetMode is called only when the mode would change; otherwise success is reported
         /// directly.
         /// </summary>
-        public static ExitCode SetAdaptiveGaming(bool bEnable) { var eMode = bEnable ? InputMode.AdaptiveGaming : InputMode.PrecisionGaming; var eCurrentMode = InputModeControlHelper.GetMode(); return (int)eMode != (int)eCurrentMode ? InputModeControlHelper.SetMode(eMode) : ExitCode.EXIT_CODE_SUCCESS; }
+        public static ExitCode SetAdaptiveGaming(bool bEnable) { var eMode = bEnable ? InputMode.Idhc : InputMode.Game; var eCurrentMode = InputModeControlHelper.GetMode(); return (int)eMode != (int)eCurrentMode ? InputModeControlHelper.SetMode(eMode) : ExitCode.Success; }
 
         public void SetHapticEnabled(bool bMuteExperience) { m_oInputDeviceProfilesListBindings.SetEnableExperience(bMuteExperience); }
 
@@ -471,9 +471,14 @@ namespace telneno.InputDeviceDB
             return settings;
         }
 
+        /// <summary>
+        /// The new settings go to the native API, then to OnActiveProfileEvent.
+        /// </summary>
         public void OnSettingsChanged()
         {
-            m_oInputDeviceApi.SetProfile(GetSettings());
+            InputDeviceSettings.InputDeviceSettingsManaged? oSettings = GetSettings();
+            m_oInputDeviceApi.SetProfile(oSettings);
+            OnActiveProfileEvent?.Invoke(this, oSettings.Value);
         }
 
         public void OnProfilesChanged()
