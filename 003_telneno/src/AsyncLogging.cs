@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace telneno
 {
-    public class AsyncLogging
+    public static class AsyncLogging
     {
         /// <summary>
         /// Logger
@@ -33,7 +33,7 @@ namespace telneno
         /// Fire-and-forget: async void returns before the entry is written, so callers cannot await
         /// it and entries from separate calls may be written out of order.
         /// </summary>
-        public static async void LogErrorAsync(Exception ex, string message = "")
+        public static async void LogErrorAsync(this Exception ex, string message = "")
         {
             await Task.Run(() =>
             {

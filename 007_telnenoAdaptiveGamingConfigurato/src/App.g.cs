@@ -52,7 +52,7 @@ namespace telneno.AdaptiveGamingConfigurator {
                         telneno.AdaptiveGamingConfigurator.App app = new telneno.AdaptiveGamingConfigurator.App();
                         MainWindow oMainWindow = new MainWindow();
 
-                        oMainWindow.HandleParameter(aArgs);
+                        telneno.AdaptiveGamingConfigurator.MainWindow.HandleParameter(aArgs);
 
                         app.Run(oMainWindow);
                     }

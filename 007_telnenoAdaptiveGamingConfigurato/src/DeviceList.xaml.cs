@@ -63,6 +63,16 @@ namespace telneno.AdaptiveGamingConfigurator
             BindingInput.GetInstance().DevicesUpdatedEvent -= OnDeviceUpdated;
         }
 
+        private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            // The description column (the third) takes the width that the other columns leave.
+            foreach (ListView oList in new[] { m_oListGenericDevices, m_oListJoystickDevices })
+            {
+                GridView oView = (GridView)oList.View;
+                oView.Columns[2].Width = System.Math.Max(0, e.NewSize.Width - oView.Columns.Where(c => c != oView.Columns[2]).Sum(c => c.Width) - 30);
+            }
+        }
+
         #region Update devices
 
         private void OnDeviceUpdated(object sender, Dictionary<int, InputDeviceIdentificationManaged> cDevices)

@@ -1,8 +1,5 @@
-using Bindings;
 using telneno.InputDeviceDB;
 using telneno.InputDeviceSettings;
-using telneno.Tools;
-using InputModeControlHelper;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
@@ -51,8 +48,8 @@ namespace telneno.AdaptiveGamingConfigurator
         public MainWindow()
         {
             m_oSource = new CancellationTokenSource();
-            m_oBmpCustom = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName()};component/Img/Icon24-user.png", UriKind.Absolute));
-            m_oBmpTemplate = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName()};component/Img/Icon24-builtin.png", UriKind.Absolute));
+            m_oBmpCustom = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName().Name};component/Img/Icon24-user.png", UriKind.Absolute));
+            m_oBmpTemplate = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName().Name};component/Img/Icon24-builtin.png", UriKind.Absolute));
 
             try
             {
@@ -178,7 +175,7 @@ namespace telneno.AdaptiveGamingConfigurator
                 List<Profile> aCustomProfiles = DatabaseManager.GetProfiles();
                 List<Profile> aTemplates = DatabaseManager.GetTemplateProfiles();
 
-                RefreshProfiles(aCustomProfiles, (string)Application.Current.Resources["ProfileCustom"], m_oBmpCustom, true, eProfileType.None, Properties.Settings.Default.CollapseCustom);
+                RefreshProfiles(aCustomProfiles, (string)Application.Current.Resources["ProfileCustom"], m_oBmpCustom, true, eProfileType.Custom, Properties.Settings.Default.CollapseCustom);
                 RefreshProfiles(aTemplates.Where(t => t.Type == eProfileType.Template).ToList(), (string)Application.Current.Resources["ProfileIntegrated"], m_oBmpTemplate, false, eProfileType.Template, Properties.Settings.Default.CollapseTemplate);
                 RefreshProfiles(aTemplates.Where(t => t.Type == eProfileType.Test).ToList(), (string)Application.Current.Resources["ProfileTest"], m_oBmpTemplate, false, eProfileType.Test, Properties.Settings.Default.CollapseTest);
                 RefreshProfiles(aTemplates.Where(t => t.Type == eProfileType.Tutorial).ToList(), (string)Application.Current.Resources["ProfileTutorial"], m_oBmpTemplate, false, eProfileType.Tutorial, Properties.Settings.Default.CollapseTutorial);
@@ -391,7 +388,7 @@ namespace telneno.AdaptiveGamingConfigurator
                 {
                     // The new profile is only added to the database after the name passes the
                     // duplicate check.
-                    oProfile = new Profile { Id = DatabaseManager.GetNextProfileID(), Type = eProfileType.None };
+                    oProfile = new Profile { Id = DatabaseManager.GetNextProfileID(), Type = eProfileType.Custom };
                     bIsNewProfile = true;
                 }
 
@@ -676,18 +673,18 @@ namespace telneno.AdaptiveGamingConfigurator
             string sMsg = null;
             switch (eValue)
             {
-                case ExitCode.CancelError: sMsg = (string)Application.Current.Resources["CancelChangeInputMode"]; break;
-                case ExitCode.CantSetInputModeControl1000:
-                case ExitCode.CantSetInputModeControl1001:
-                case ExitCode.CantSetInputModeControl1002:
-                case ExitCode.CantSetInputModeControl1003:
+                case ExitCode.Cancel: sMsg = (string)Application.Current.Resources["CancelChangeInputMode"]; break;
+                case ExitCode.ErrorParsingFailed:
+                case ExitCode.ErrorInvalidArgument:
+                case ExitCode.ErrorCommandFailed:
+                case ExitCode.ErrorUnknownInputMode:
                     sMsg = string.Format((string)Application.Current.Resources["ErrorChangeInputMode"], (int)eValue); break;
 
-                case ExitCode.CantCheckHelperVersion2000:
-                case ExitCode.CantUpdateHelper2001:
-                case ExitCode.CantLauncheHelper2002:
-                case ExitCode.CantStartHelper2003:
-                case ExitCode.CantCopyFile2004:
+                case ExitCode.ErrorException:
+                case ExitCode.ErrorProcessNotFound:
+                case ExitCode.ErrorFailedToStartProcess:
+                case ExitCode.ErrorInvalidExitCode:
+                case ExitCode.ErrorWaitingForProcess:
                     sMsg = string.Format((string)Application.Current.Resources["ErrorChangeHelper"], (int)eValue); break;
             }
 
@@ -810,7 +807,7 @@ namespace telneno.AdaptiveGamingConfigurator
             oThread.Start();
         }
 
-        public void VuMeterEvent(object sender, VuMeter[] aVuMeters)
+        public void VuMeterEvent(object sender, BindingInput.VuMeter[] aVuMeters)
         {
             // Meter frames are dropped unless UpdateActive turned the meters on.
             if (!m_bVuMeterRunning)
@@ -837,7 +834,7 @@ namespace telneno.AdaptiveGamingConfigurator
             if (m_oProfileWindow?.IsInLoad ?? true)
                 return;
 
-            m_oProfileWindow.m_oHeader.OpenPopup();
+            m_oProfileWindow.m_oHeader.OpenPopup(null);
         }
 
         public static void HandleParameter(string[] aArgs)

@@ -11,7 +11,7 @@ using MahApps.Metro.Controls.Dialogs;
 
 using telneno.InputDeviceDB;
 using telneno.InputDeviceInfo;
-using telneno.InputDeviceEvent;
+using static telneno.InputDeviceEvent;
 
 namespace telneno.AdaptiveGamingConfigurator
 {
@@ -71,9 +71,9 @@ namespace telneno.AdaptiveGamingConfigurator
         {
             foreach (KeyValuePair<int, InputMapping> pair in cInputs)
             { 
-                if (pair.Value.EventType == (int)EventType.ET_AXIS ||
-                    pair.Value.EventType == (int)EventType.ET_TRIGGER ||
-                    pair.Value.EventType == (int)EventType.ET_HAT)
+                if (pair.Value.EventType == (int)EventType.eAxis ||
+                    pair.Value.EventType == (int)EventType.eGameControllerAxis ||
+                    pair.Value.EventType == (int)EventType.eHat)
                 {
                     if (!m_cFirstInputMappings.ContainsKey(pair.Value.ControlId)) 
                         m_cFirstInputMappings.Add(pair.Value.ControlId, pair);
@@ -154,14 +154,14 @@ namespace telneno.AdaptiveGamingConfigurator
                 { 
                     InputMapping pairFirst = m_cFirstInputMappings[pair.Value.ControlId].Value;
                 
-                    if(pair.Value.EventType == (int)EventType.ET_HAT)
+                    if(pair.Value.EventType == (int)EventType.eHat)
                     {
                         pair.Value.SetHatControlId(pair.Value.ControlId);
                         // For a hat, the reported value is stored as its sub control id.
                         pair.Value.SetHatSubControlId(int.Parse(pair.Value.Value));
                     }
-                    else if (pair.Value.EventType == (int)EventType.ET_AXIS ||
-                        pair.Value.EventType == (int)EventType.ET_TRIGGER)
+                    else if (pair.Value.EventType == (int)EventType.eAxis ||
+                        pair.Value.EventType == (int)EventType.eGameControllerAxis)
                     {
                         switch (((IntentionCall)Tag).ProfileIntention.ProfileEffect.EffectType)
                         {
@@ -170,7 +170,7 @@ namespace telneno.AdaptiveGamingConfigurator
                                 // The start is within the band when the first reading is strictly
                                 // between -16383 and 16383. For example, a first reading of 20000
                                 // is outside the band and gives usage 1.
-                                if (pair.Value.EventType == (int)EventType.ET_TRIGGER ||
+                                if (pair.Value.EventType == (int)EventType.eGameControllerAxis ||
                                     ((int.Parse(pairFirst.Value) < MAPPING_AXIS_SENSITIVITY) &&
                                      (int.Parse(pairFirst.Value) > -MAPPING_AXIS_SENSITIVITY )))
                                 {
@@ -186,7 +186,7 @@ namespace telneno.AdaptiveGamingConfigurator
                             case 2:
                             case 4:
                             case 7:
-                                if(pair.Value.EventType == (int)EventType.ET_TRIGGER)
+                                if(pair.Value.EventType == (int)EventType.eGameControllerAxis)
                                 {
                                     // Trigger control ids 4 and 5 always get usage 0 for these
                                     // effects.
@@ -197,7 +197,7 @@ namespace telneno.AdaptiveGamingConfigurator
                                         break;
                                     }
                                 }
-                                if (pair.Value.EventType == (int)EventType.ET_TRIGGER ||
+                                if (pair.Value.EventType == (int)EventType.eGameControllerAxis ||
                                     ((int.Parse(pairFirst.Value) < MAPPING_AXIS_SENSITIVITY) &&
                                      (int.Parse(pairFirst.Value) > -MAPPING_AXIS_SENSITIVITY)))
                                 {
@@ -239,8 +239,8 @@ namespace telneno.AdaptiveGamingConfigurator
         private int CheckDevice(InputDeviceIdentificationManaged oInputDeviceIdentification, EventType eEventType)
         {
             int nId = 0;
-            if (eEventType == EventType.ET_AXIS || eEventType == EventType.ET_BUTTON ||
-                eEventType == EventType.ET_KEY || eEventType == EventType.ET_HAT)
+            if (eEventType == EventType.eAxis || eEventType == EventType.eButton ||
+                eEventType == EventType.eKeyboard || eEventType == EventType.eHat)
             {
                 // Devices are matched by vendor and product id only. With duplicates, the first
                 // one is used.

@@ -13,6 +13,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using telneno.InputDeviceDB;
+using telneno.InputDeviceMapper;
+using TriggerAction = telneno.InputDeviceDB.TriggerAction;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using static telneno.AdaptiveGamingConfigurator.PopMapping;
@@ -112,6 +114,8 @@ namespace telneno.AdaptiveGamingConfigurator
 
                 TextBox oTxtNote = new TextBox { Margin = new Thickness(0), Text = Profile.Note, Style = FindResource("NoteHeader") as Style, Tag = Profile };
                 oTxtNote.TextChanged += TextChanged;
+                oTxtNote.GotFocus += TextGotFocus;
+                oTxtNote.LostFocus += TextLostFocus;
                 m_oPnlProfile.Children.Add(oTxtNote);
 
                 m_oDeviceList = new DeviceList(Profile) { Height = 220 };
@@ -281,6 +285,8 @@ namespace telneno.AdaptiveGamingConfigurator
 
             TextBox oTxtNote = new TextBox { Text = oProfileEffect.Note, Style = FindResource("Note") as Style, Tag = oProfileEffect, Margin = new Thickness(3, 2, 0, 2) };
             oTxtNote.TextChanged += TextChanged;
+            oTxtNote.GotFocus += TextGotFocus;
+            oTxtNote.LostFocus += TextLostFocus;
 
             Button oRemove = new Button { Style = FindResource("BtnEffectEdit") as Style };
             oRemove.Click += m_oBtnDrop_Click;
@@ -463,7 +469,7 @@ namespace telneno.AdaptiveGamingConfigurator
 
                 Button oBtnFxCancel = new Button { Style = FindResource("BtnFxClear") as Style, Tag = oBtnFx.Tag };
                 oBtnFxCancel.Click += m_oBtnFxCancel_Click;
-                oBtnFxCancel.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName()};component/Img/Icon18-cancel.png")) };
+                oBtnFxCancel.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName().Name};component/Img/Icon18-cancel.png")) };
                 oPnlInput.ChildrenAddRowCol(oBtnFxCancel, c: 1);
             }
             else
@@ -624,7 +630,7 @@ namespace telneno.AdaptiveGamingConfigurator
 
             // GROUP parameters span both parameter columns, 6 and 7. Every other kind gets a label
             // in column 6 and its control in column 7.
-            if (eType != Parameter.eParameterType.GROUP)
+            if (eType != Parameter.eParameterType.Group)
             {
                 oGrid.ChildrenAddRowCol(new Label { Content = oParameter.Name, ToolTip = oParameter.Hint, Style = FindResource("LblEffectValue") as Style }, nRowIndex, 6);
 
@@ -635,19 +641,19 @@ namespace telneno.AdaptiveGamingConfigurator
 
                 switch (eType)
                 {
-                    case Parameter.eParameterType.CHECKBOX:
+                    case Parameter.eParameterType.Checkbox:
                         AddParameterCheckBox(oParameter, oProfileParameter, oGridParameter);
                         break;
-                    case Parameter.eParameterType.DROPDOWN:
+                    case Parameter.eParameterType.DropDown:
                         AddParameterDropDown(oParameter, oProfileParameter, oGridParameter);
                         break;
-                    case Parameter.eParameterType.NUMERICUPDOWN:
+                    case Parameter.eParameterType.NumericDropDown:
                         AddParameterNumericDropDown(oParameter, oProfileParameter, oGridParameter);
                         break;
-                    case Parameter.eParameterType.SLIDER:
+                    case Parameter.eParameterType.Slider:
                         AddParameterSlider(oParameter, oProfileParameter, oGridParameter);
                         break;
-                    case Parameter.eParameterType.GROUP:
+                    case Parameter.eParameterType.Group:
                         AddParameterGroup(oGrid, nRowIndex, oParameter, oProfileParameter, oGridParameter, oProfileEffect);
                         break;
                 }
@@ -678,7 +684,7 @@ namespace telneno.AdaptiveGamingConfigurator
             }
             else
             {
-                oCboParameter.SelectedValue = oParameter.Checkbox!.DefaultValue;
+                oCboParameter.SelectedValue = oParameter.DropDown.DefaultValue;
             }
 
             oCboParameter.SelectionChanged += ParameterDropDownSelectionChanged;
@@ -839,6 +845,8 @@ namespace telneno.AdaptiveGamingConfigurator
 
             TextBox oTxtNote = new TextBox { Text = oProfileGroup.Note, Style = FindResource("Note") as Style, Tag = oProfileGroup };
             oTxtNote.TextChanged += TextChanged;
+            oTxtNote.GotFocus += TextGotFocus;
+            oTxtNote.LostFocus += TextLostFocus;
 
             Button oRemove = new Button { Style = FindResource("BtnGroupEdit") as Style };
             oRemove.Click += m_oBtnDrop_Click;
@@ -960,7 +968,7 @@ namespace telneno.AdaptiveGamingConfigurator
 
                     Button oBtnFxCancel = new Button { Style = FindResource("BtnFxClear") as Style, Tag = oBtnFx.Tag };
                     oBtnFxCancel.Click += m_oBtnFxCancel_Click;
-                    oBtnFxCancel.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName()};component/Img/Icon18-cancel.png")) };
+                    oBtnFxCancel.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName().Name};component/Img/Icon18-cancel.png")) };
 
                     oGridMapping.Children.Add(oBtnFxCancel);
                     Grid.SetColumn(oBtnFxCancel, 1);
@@ -973,6 +981,8 @@ namespace telneno.AdaptiveGamingConfigurator
 
                 TextBox oTxtNote = new TextBox { Text = oChildProfile.Note, Style = FindResource("Note") as Style, Margin = new Thickness(3, 0, 0, 0), Tag = oChildProfile };
                 oTxtNote.TextChanged += TextChanged;
+                oTxtNote.GotFocus += TextGotFocus;
+                oTxtNote.LostFocus += TextLostFocus;
 
                 oGridHeader.ChildrenAddRowCol(oGridMapping, c: 1);
                 oGridHeader.ChildrenAddRowCol(oTxtNote, c: 2, cs: 2);
@@ -1115,6 +1125,8 @@ namespace telneno.AdaptiveGamingConfigurator
             oGridPlus.Children.Add(oBtnAddGroup);
             Grid.SetRow(oBtnAddGroup, 1);
             Grid.SetColumn(oBtnAddGroup, 1);
+            oBtnAddGroup.Click += AddGroupTab_Click;
+            oTabItemPlus.Content = oGridPlus;
 
             oTbl.Items.Add(oTabItemPlus);
         }

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using System.IO;
 
-using PopMapping;
+using static telneno.AdaptiveGamingConfigurator.PopMapping;
 
 namespace telneno.AdaptiveGamingConfigurator
 {

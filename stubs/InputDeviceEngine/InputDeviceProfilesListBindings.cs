@@ -12,6 +12,8 @@ namespace telneno
     public sealed class InputDeviceProfilesListBindings
     {
         private static readonly object g_oLock = new object();
+        /// <summary>Texts come back as they were given: only quotes and control characters are escaped.</summary>
+        private static readonly JsonSerializerOptions g_oWriteOptions = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         private Action m_fSettingsChanged;
         private Action m_fProfilesChanged;
@@ -56,7 +58,7 @@ namespace telneno
         {
             lock (g_oLock)
             {
-                return Find(m_cProfiles, sProfileId)?.ToJsonString();
+                return Find(m_cProfiles, sProfileId)?.ToJsonString(g_oWriteOptions);
             }
         }
 
@@ -121,7 +123,7 @@ namespace telneno
 
         public string GetTemplate(string sTemplateId)
         {
-            return Find(Templates(), sTemplateId)?.ToJsonString();
+            return Find(Templates(), sTemplateId)?.ToJsonString(g_oWriteOptions);
         }
 
         private static List<JsonObject> Templates()
@@ -190,7 +192,7 @@ namespace telneno
 
         private static string Wrap(List<JsonObject> cProfiles)
         {
-            return new JsonObject { ["profiles"] = new JsonArray(cProfiles.Select(o => (JsonNode)o.DeepClone()).ToArray()) }.ToJsonString();
+            return new JsonObject { ["profiles"] = new JsonArray(cProfiles.Select(o => (JsonNode)o.DeepClone()).ToArray()) }.ToJsonString(g_oWriteOptions);
         }
 
         private static JsonObject Find(List<JsonObject> cProfiles, string sId)

@@ -97,25 +97,25 @@ namespace telneno.InputDeviceMapper
         /// Each null argument leaves that attached property unset, so the grid default applies: row
         /// and column 0, span 1.
         /// </summary>
-        public void ChildrenAddRowCol(UIElement oUIElement, int? nRow = null, int? nColumn = null, int? nRowSpan = null, int? nColumnSpan = null)
+        public void ChildrenAddRowCol(UIElement oUIElement, int? r = null, int? c = null, int? rs = null, int? cs = null)
         {
             Children.Add(oUIElement);
 
-            if (nRow != null)
+            if (r != null)
             {
-                SetRow(oUIElement, (int)nRow);
+                SetRow(oUIElement, (int)r);
             }
-            if (nColumn != null)
+            if (c != null)
             {
-                SetColumn(oUIElement, (int)nColumn);
+                SetColumn(oUIElement, (int)c);
             }
-            if (nRowSpan != null)
+            if (rs != null)
             {
-                SetRowSpan(oUIElement, (int)nRowSpan);
+                SetRowSpan(oUIElement, (int)rs);
             }
-            if (nColumnSpan != null)
+            if (cs != null)
             {
-                SetColumnSpan(oUIElement, (int)nColumnSpan);
+                SetColumnSpan(oUIElement, (int)cs);
             }
         }
     }
