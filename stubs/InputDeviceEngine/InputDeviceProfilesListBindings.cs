@@ -2,7 +2,8 @@
 // the user's profiles, as JSON, and the settings (the active profile, whether the haptic experience
 // is on) in INPUT_DEVICE_DATA_DIR (default ~/.local/share/TELNENO/InputDevice), and the templates
 // in templates.json beside it. Profiles are told apart by their "id"; adding, updating or deleting
-// one calls the profiles-changed callback, changing a setting the settings-changed one.
+// one calls the profiles-changed callback, changing a setting the settings-changed one; as the
+// engine does, each callback comes afterwards, in order, off the caller's thread.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using telneno.InputDeviceSettings;
@@ -17,6 +18,7 @@ namespace telneno
 
         private Action m_fSettingsChanged;
         private Action m_fProfilesChanged;
+        private Task m_oCallbacks = Task.CompletedTask;
         private List<JsonObject> m_cProfiles = new List<JsonObject>();
 
         private static string Folder
@@ -93,7 +95,7 @@ namespace telneno
                 bDeleted = m_cProfiles.Remove(Find(m_cProfiles, sProfileId));
                 if (bDeleted) Save();
             }
-            if (bDeleted) m_fProfilesChanged?.Invoke();
+            if (bDeleted) Notify(m_fProfilesChanged);
             return bDeleted;
         }
 
@@ -150,7 +152,7 @@ namespace telneno
                 bChanged = fChange(m_cProfiles, oProfile);
                 if (bChanged) Save();
             }
-            if (bChanged) m_fProfilesChanged?.Invoke();
+            if (bChanged) Notify(m_fProfilesChanged);
             return bChanged;
         }
 
@@ -181,7 +183,15 @@ namespace telneno
                 Directory.CreateDirectory(Folder);
                 File.WriteAllText(SettingsFile, new JsonObject { ["activeProfileId"] = oSettings.m_sActiveProfileId, ["enableExperience"] = oSettings.m_bSetEnableExperience }.ToJsonString());
             }
-            m_fSettingsChanged?.Invoke();
+            Notify(m_fSettingsChanged);
+        }
+
+        private void Notify(Action fCallback)
+        {
+            lock (g_oLock)
+            {
+                m_oCallbacks = m_oCallbacks.ContinueWith(o => fCallback?.Invoke());
+            }
         }
 
         /// <summary>The "profiles" array of a {"profiles": [...]} document.</summary>

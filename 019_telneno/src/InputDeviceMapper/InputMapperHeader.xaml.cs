@@ -122,7 +122,7 @@ namespace telneno.InputDeviceMapper
                                 Id = Effect.Id,
                                 EffectType = Effect.EffectType,
                                 Enabled = Effect.Enabled,
-                                SelectedVariation = Effect.SelectedVariation,
+                                SelectedGenerator = Effect.SelectedGenerator,
                             };
 
                             foreach (var Intention in Effect.Intentions)
@@ -175,7 +175,7 @@ namespace telneno.InputDeviceMapper
                         EffectType = Effect.EffectType,
                         Enabled = Effect.Enabled,
                         Note = Effect.Note,
-                        SelectedVariation = Effect.SelectedVariation,
+                        SelectedGenerator = Effect.SelectedGenerator,
                     };
 
                     foreach (var Intention in Effect.Intentions)

@@ -284,7 +284,7 @@ namespace telneno.InputDeviceMapper
             // touched on the dispatcher thread.
             Dispatcher.Invoke(() =>
             {
-                if (m_oTogActif.IsOn != e.m_bSetEnableExperience)
+                if (m_oTogMute.IsOn != e.m_bSetEnableExperience)
                 {
                     UpdateMute(e.m_bSetEnableExperience);
                 }
@@ -430,6 +430,9 @@ namespace telneno.InputDeviceMapper
             m_oBorProject.IsEnabled = bIsActive;
             m_oGridBtnProject.IsEnabled = bIsActive;
             m_oDockProfile.IsEnabled = bIsActive;
+            // The meters follow the on/off switch, as the shared BindingInput only reports them
+            // once SetVuMeter has turned them on.
+            BindingInput.GetInstance().SetVuMeter(bIsActive);
         }
 
         public async void ShowPopupMappingAsync(PopMapping.IntentionCall oIntentionCall)

@@ -33,9 +33,9 @@ namespace telneno.InputDeviceMapper
             InitializeComponent();
         }
 
-        private void InputDeviceEvent(object sender, InputMapping[] cInputs)
+        private void InputDeviceEvent(object sender, KeyValuePair<int, InputMapping>[] cInputs)
         {
-            OnInputAccepted(cInputs);
+            OnInputAccepted(cInputs.Select(o => o.Value).ToArray());
         }
 
         public void Cancel()

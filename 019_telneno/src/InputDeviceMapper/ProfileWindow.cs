@@ -256,10 +256,10 @@ namespace telneno.InputDeviceMapper
             oBtnDrop.Tag = oPop;
             oPop.Child = oBorder;
 
-            oGrdMain.ChildrenAddRowCol(new StackPanelRange { Orientation = Orientation.Horizontal, ChildrenRange = new UIElement[] { oChk, oLblEffect } }, ColumnSpan: 2);
-            oGrdMain.ChildrenAddRowCol(oVu, ColumnStart: 1);
-            oGrdMain.ChildrenAddRowCol(oEffectNote, ColumnStart: 2, ColumnSpan: 2);
-            oGrdMain.ChildrenAddRowCol(oBtnDrop, ColumnStart: 5);
+            oGrdMain.ChildrenAddRowCol(new StackPanelRange { Orientation = Orientation.Horizontal, ChildrenRange = new UIElement[] { oChk, oLblEffect } }, cs: 2);
+            oGrdMain.ChildrenAddRowCol(oVu, c: 1);
+            oGrdMain.ChildrenAddRowCol(oEffectNote, c: 2, cs: 2);
+            oGrdMain.ChildrenAddRowCol(oBtnDrop, c: 5);
 
             return oGrdMain;
         }
@@ -337,7 +337,7 @@ namespace telneno.InputDeviceMapper
 
 
 
-            // Variations and parameters sit in other columns of the same grid, so their rows start
+            // Generators and parameters sit in other columns of the same grid, so their rows start
             // again at 0 beside the intentions.
             nRowIndex = 0;
             AddVisualBoxVariation(oGrdMain, ref nRowIndex, oProfileEffect, oEffect);
@@ -396,7 +396,7 @@ namespace telneno.InputDeviceMapper
             oBtnFx.Tag = new PopMapping.IntentionCall { BtnFx = oBtnFx, Intention = oIntention, ProfileIntention = oProfileIntention };
             oBtnFx.Click += m_oBtnFx_Click;
 
-            oGrdInput.ChildrenAddRowCol(oBtnFx, ColumnStart: 0);
+            oGrdInput.ChildrenAddRowCol(oBtnFx, c: 0);
 
             // Only the first input mapping is displayed and edited; with at least one mapping a
             // clear button is added in a second column.
@@ -415,9 +415,9 @@ namespace telneno.InputDeviceMapper
                 oBtnFxX.Click += m_oBtnFxCancel_Click;
                 // The image is loaded from the entry assembly's resources through a pack URI built
                 // from its name.
-                oBtnFxX.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName()};component/Img/Cancel.png", UriKind.Absolute)) };
+                oBtnFxX.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName().Name};component/Img/Cancel.png", UriKind.Absolute)) };
 
-                oGrdInput.ChildrenAddRowCol(oBtnFxX, ColumnStart: 1);
+                oGrdInput.ChildrenAddRowCol(oBtnFxX, c: 1);
             }
             else
             {
@@ -501,14 +501,14 @@ namespace telneno.InputDeviceMapper
         private void AddVisualBoxVariation(GridRowColumn oGrid, ref int nRowIndex, ProfileEffect oProfileEffect, Effect oEffect)
         {
 
-            if (oEffect.Variations.Count > 0)
+            if (oEffect.Generators.Count > 0)
             {
                 if (oGrid.RowDefinitions.Count <= nRowIndex)
                 {
                     oGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
                 }
 
-                oGrid.ChildrenAddRowCol(new Label { Content = Application.Current.Resources["Variation"], Style = FindResource("LblEffectValue") as Style }, nRowIndex, 2);
+                oGrid.ChildrenAddRowCol(new Label { Content = Application.Current.Resources["Generator"], Style = FindResource("LblEffectValue") as Style }, nRowIndex, 2);
 
                 ComboBox oCboVariation = new ComboBox
                 {
@@ -521,18 +521,18 @@ namespace telneno.InputDeviceMapper
 
                 oCboVariation.SetValue(ControlsHelper.CornerRadiusProperty, new CornerRadius(3));
 
-                foreach (Variation oVariation in oEffect.Variations)
+                foreach (Generator oVariation in oEffect.Generators)
                 {
                     oCboVariation.Items.Add(oVariation);
                 }
 
                 // Selection is by variation Id through SelectedValuePath; an unknown id leaves the
                 // box empty.
-                oCboVariation.SelectedValue = oProfileEffect.SelectedVariation;
+                oCboVariation.SelectedValue = oProfileEffect.SelectedGenerator;
                 oCboVariation.SelectionChanged += EffectVariationSelectionChanged;
 
 
-                oGrid.ChildrenAddRowCol(oCboVariation, nRowIndex, 3, ColumnSpan: 2);
+                oGrid.ChildrenAddRowCol(oCboVariation, nRowIndex, 3, cs: 2);
             }
         }
 
@@ -541,7 +541,7 @@ namespace telneno.InputDeviceMapper
             if (!m_bIsInLoad)
             {
                 ComboBox oCbxVariation = (ComboBox)sender;
-                ((ProfileEffect)oCbxVariation.Tag).SelectedVariation = (int)oCbxVariation.SelectedValue;
+                ((ProfileEffect)oCbxVariation.Tag).SelectedGenerator = (int)oCbxVariation.SelectedValue;
 
                 Save();
             }
@@ -573,18 +573,18 @@ namespace telneno.InputDeviceMapper
                 switch (eType)
                 {
 
-                    case eParameterType.Selector:
+                    case eParameterType.Checkbox:
                         {
                             AddParameterCheckBox(oParameter, oProfileParameter, oPnlParameter);
                             break;
                         }
-                    case eParameterType.Dropdown:
+                    case eParameterType.DropDown:
                         {
                             AddParameterDropDown(oParameter, oProfileParameter, oPnlParameter);
                             break;
 
                         }
-                    case eParameterType.NumericUpDown:
+                    case eParameterType.NumericDropDown:
                         {
                             AddParameterNumericDropDown(oParameter, oProfileParameter, oPnlParameter);
                             break;
@@ -616,7 +616,7 @@ namespace telneno.InputDeviceMapper
 
                 AddParameterGroup(oGrid, nRowIndex, oParameter, oProfileParameter, oPnlParameter, oProfileEffect);
 
-                oGrid.ChildrenAddRowCol(oPnlParameter, nRowIndex, 5, ColumnSpan: 2);
+                oGrid.ChildrenAddRowCol(oPnlParameter, nRowIndex, 5, cs: 2);
 
             }
 
@@ -644,12 +644,12 @@ namespace telneno.InputDeviceMapper
             }
             else
             {
-                m_oCboDropdown.SelectedValue = oParameter.Checkbox.DefaultValue;
+                m_oCboDropdown.SelectedValue = oParameter.DropDown.DefaultValue;
             }
 
             m_oCboDropdown.SelectionChanged += ParameterDropDownSelectionChanged;
 
-            oPnlParameter.ChildrenAddRowCol(m_oCboDropdown, ColumnStart: 0);
+            oPnlParameter.ChildrenAddRowCol(m_oCboDropdown, c: 0);
         }
 
         private void AddParameterNumericDropDown(Parameter oParameter, ProfileParameter oProfileParameter, GridRowColumn oPnlParameter)
@@ -678,7 +678,7 @@ namespace telneno.InputDeviceMapper
 
             m_oNudNumeric.ValueChanged += ParameterNumericDropDownValueChanged;
 
-            oPnlParameter.ChildrenAddRowCol(m_oNudNumeric, ColumnStart: 0);
+            oPnlParameter.ChildrenAddRowCol(m_oNudNumeric, c: 0);
         }
 
         private void AddParameterSlider(Parameter oParameter, ProfileParameter oProfileParameter, GridRowColumn oPnlParameter)
@@ -722,7 +722,7 @@ namespace telneno.InputDeviceMapper
 
             m_oSldSlider.ValueChanged += ParameterSliderValueChanged;
 
-            oPnlParameter.ChildrenAddRowCol(m_oSldSlider, ColumnStart: 0);
+            oPnlParameter.ChildrenAddRowCol(m_oSldSlider, c: 0);
         }
 
         private void AddParameterCheckBox(Parameter oParameter, ProfileParameter oProfileParameter, GridRowColumn oPnlParameter)
@@ -746,7 +746,7 @@ namespace telneno.InputDeviceMapper
             m_oChkBox.Checked += ParameterCheckBoxChecked;
             m_oChkBox.Unchecked += ParameterCheckBoxChecked;
 
-            oPnlParameter.ChildrenAddRowCol(m_oChkBox, ColumnStart: 0);
+            oPnlParameter.ChildrenAddRowCol(m_oChkBox, c: 0);
         }
 
         private void AddParameterGroup(Grid oGrid, int nRowIndex, Parameter oParameter, ProfileParameter oProfileParameter, GridRowColumn oPnlParameter, ProfileEffect oProfileEffect)
@@ -758,7 +758,7 @@ namespace telneno.InputDeviceMapper
                 Margin = new Thickness(3)
             };
 
-            oPnlParameter.ChildrenAddRowCol(oGb, ColumnStart: 0);
+            oPnlParameter.ChildrenAddRowCol(oGb, c: 0);
             // The first four columns have MaxWidth 0 so that nested parameters, placed in columns
             // 5 and 6 by AddVisualBoxParameter, are the only visible ones.
             GridRowColumn oGrdGroup = new GridRowColumn
@@ -898,9 +898,9 @@ namespace telneno.InputDeviceMapper
             oBtnDrop.Tag = oPop;
             oPop.Child = oBorder;
 
-            oGrdMain.ChildrenAddRowCol(new StackPanelRange { Orientation = Orientation.Horizontal, ChildrenRange = new UIElement[] { oChk, oLblGroup } }, ColumnSpan: 2);
-            oGrdMain.ChildrenAddRowCol(oTxt, ColumnStart: 1, ColumnSpan: 4);
-            oGrdMain.ChildrenAddRowCol(oBtnDrop, ColumnStart: 5);
+            oGrdMain.ChildrenAddRowCol(new StackPanelRange { Orientation = Orientation.Horizontal, ChildrenRange = new UIElement[] { oChk, oLblGroup } }, cs: 2);
+            oGrdMain.ChildrenAddRowCol(oTxt, c: 1, cs: 4);
+            oGrdMain.ChildrenAddRowCol(oBtnDrop, c: 5);
 
             return oGrdMain;
         }
@@ -983,7 +983,7 @@ namespace telneno.InputDeviceMapper
                         Tag = oBtnFx.Tag
                     };
                     oBtnFxX.Click += m_oBtnFxCancel_Click;
-                    oBtnFxX.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName()};component/Img/Cancel.png", UriKind.Absolute)) };
+                    oBtnFxX.Content = new Image { Source = new BitmapImage(new Uri($"pack://application:,,,/{Assembly.GetEntryAssembly().GetName().Name};component/Img/Cancel.png", UriKind.Absolute)) };
                     oGrdNote.Children.Add(oBtnFxX);
                     Grid.SetColumn(oBtnFxX, 1);
                 }
@@ -993,12 +993,12 @@ namespace telneno.InputDeviceMapper
                     oBtnFx.Style = FindResource("BtnFx") as Style;
                 }
 
-                oGrdMain.ChildrenAddRowCol(oGrdNote, ColumnStart: 1);
+                oGrdMain.ChildrenAddRowCol(oGrdNote, c: 1);
 
 
                 TextBox oTxt = new TextBox { Text = oProfile.Note, Tag = oProfile };
 
-                oGrdMain.ChildrenAddRowCol(oTxt, ColumnStart: 2, ColumnSpan: 2);
+                oGrdMain.ChildrenAddRowCol(oTxt, c: 2, cs: 2);
                 oSp.Children.Add(oGrdMain);
 
 
@@ -1286,7 +1286,7 @@ namespace telneno.InputDeviceMapper
                 Id = DatabaseManager.GetNextProfileEffectID(oProfile),
                 EffectType = oEffect.Id,
                 Enabled = true,
-                SelectedVariation = oEffect.DefaultVariation
+                SelectedGenerator = oEffect.DefaultGenerator
             };
 
             foreach (Intention oEffectIntention in oEffect.Intentions)

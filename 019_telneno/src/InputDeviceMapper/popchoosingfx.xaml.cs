@@ -41,6 +41,18 @@ namespace telneno.InputDeviceMapper
             m_oCbo.SelectedIndex = 0;
         }
 
+        /// <summary>
+        /// One row of the list: the effect's image and name, with the item in the Tag, where the
+        /// OK handler reads it back.
+        /// </summary>
+        private void Add(MsgComboImgItem oItem)
+        {
+            StackPanel oRow = new StackPanel { Orientation = Orientation.Horizontal, Tag = oItem };
+            oRow.Children.Add(new Image { Source = oItem.Img });
+            oRow.Children.Add(new Label { Content = oItem.Effect.Name });
+            m_oCbo.Items.Add(oRow);
+        }
+
         private void BtnOk_Click(object sender, RoutedEventArgs e)
         {
             // True whenever any entry is selected, independent of whether an effect is recovered

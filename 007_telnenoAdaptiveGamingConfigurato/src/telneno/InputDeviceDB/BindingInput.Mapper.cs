@@ -16,7 +16,7 @@ namespace telneno.InputDeviceDB
         public static bool IsActive() { return (int)GetMode() == (int)InputMode.Idhc; }
 
         /// <summary>
-        /// true selects Active, false selects Discover; SetMode is called only when the mode
+        /// true selects adaptive gaming (Idhc), false gaming; SetMode is called only when the mode
         /// actually changes.
         /// </summary>
         public static void SetActive(bool bActif)
