@@ -171,9 +171,8 @@ public class BindingInputTests {
             Assert.Equal("3", oService.Mode);
             Assert.True(BindingInput.IsAdaptiveGamingActive());
             Assert.True(BindingInput.IsVuMeterActive());
-            Assert.True(BindingInput.IsActive());
 
-            BindingInput.SetActive(false);
+            Assert.Equal(ExitCode.Success, BindingInput.SetAdaptiveGaming(false));
             Assert.Equal("1", oService.Mode);
             Assert.False(BindingInput.IsAdaptiveGamingActive());
         }

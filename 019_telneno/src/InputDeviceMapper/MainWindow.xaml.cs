@@ -406,7 +406,7 @@ namespace telneno.InputDeviceMapper
 
         private void m_oTogMute_Toggled(object sender, RoutedEventArgs e)
         {
-            BindingInput.GetInstance().SetMuteExperience(m_oTogMute.IsOn);
+            BindingInput.GetInstance().SetHapticEnabled(m_oTogMute.IsOn);
         }
 
         private void m_oTogActif_Toggled(object sender, RoutedEventArgs e)
@@ -415,7 +415,7 @@ namespace telneno.InputDeviceMapper
             // polling thread does not overwrite the switch during the change.
             m_bWaitRefreshMode = true;
             UpdateActive(m_oTogActif.IsOn);
-            BindingInput.SetActive(m_oTogActif.IsOn);
+            BindingInput.SetAdaptiveGaming(m_oTogActif.IsOn);
             m_bWaitRefreshMode = false;
         }
 
@@ -518,7 +518,7 @@ namespace telneno.InputDeviceMapper
                             // runs this.
                             if (!oToken.IsCancellationRequested)
                             {
-                                var bActif = BindingInput.IsActive();
+                                var bActif = BindingInput.IsAdaptiveGamingActive();
                                 if (m_oTogActif.IsOn != bActif)
                                 {
                                     UpdateActive(bActif);
