@@ -8,32 +8,25 @@
 //   </Status></TelneNo.HWMonitor>. When the file changes, each unit that left it is notified with
 //   <Notification Type="2" CommUnitId="..."/>, and any other change with Type="1".
 // Usage: MonitorService.exe [-m DEFAULT_MODE] [-l LAYOUT_FILE]
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Xml;
 
 namespace Stubs.MonitorService;
 
-public class MonitorService : IDisposable {
+public class MonitorService : TcpStandIn {
 
     public const int PORT = 40001;
 
-    private readonly TcpListener m_oListener;
-    private readonly List<NetworkStream> m_cClients = new List<NetworkStream>();
     private readonly Timer m_oWatch;
     private string m_sLayoutText;
 
-    public MonitorService(int nPort = PORT, string sLayoutFile = null) {
+    public MonitorService(int nPort = PORT, string sLayoutFile = null) : base(nPort) {
         LayoutFile = sLayoutFile;
         m_sLayoutText = ReadLayout();
-        m_oListener = new TcpListener(IPAddress.Loopback, nPort);
-        m_oListener.Start();
-        new Thread(Accept) { IsBackground = true }.Start();
+        Listen();
         m_oWatch = new Timer(o => WatchLayout(), null, 200, 200);
     }
-
-    public int Port => ((IPEndPoint)m_oListener.LocalEndpoint).Port;
 
     public string LayoutFile { get; }
 
@@ -52,25 +45,12 @@ public class MonitorService : IDisposable {
         }
     }
 
-    public void Dispose() {
+    public override void Dispose() {
         m_oWatch.Dispose();
-        m_oListener.Stop();
-        lock (m_cClients) {
-            foreach (NetworkStream oStream in m_cClients) { oStream.Close(); }
-        }
+        base.Dispose();
     }
 
-    private void Accept() {
-        try {
-            while (true) {
-                TcpClient oClient = m_oListener.AcceptTcpClient();
-                new Thread(() => Serve(oClient.GetStream())) { IsBackground = true }.Start();
-            }
-        } catch (SocketException) { } catch (ObjectDisposedException) { } catch (InvalidOperationException) { }
-    }
-
-    private void Serve(NetworkStream oStream) {
-        lock (m_cClients) { m_cClients.Add(oStream); }
+    protected override void Serve(NetworkStream oStream) {
         try {
             var oReader = new StreamReader(oStream, Encoding.UTF8);
             for (string sLine = oReader.ReadLine(); sLine != null; sLine = oReader.ReadLine()) {
@@ -81,17 +61,12 @@ public class MonitorService : IDisposable {
                 string sReply = Answer(oRequest.DocumentElement);
                 if (sReply != null) { Send(oStream, sReply); }
             }
-        } catch (IOException) { } catch (ObjectDisposedException) { } catch (XmlException) { } finally {
-            lock (m_cClients) { m_cClients.Remove(oStream); }
-            oStream.Close();
-        }
+        } catch (XmlException) { }
     }
 
     /// <summary>Sends one message to every connected client.</summary>
     public void Notify(string sMessage) {
-        lock (m_cClients) {
-            foreach (NetworkStream oStream in m_cClients.ToList()) { Send(oStream, sMessage); }
-        }
+        ForEachClient(o => Send(o, sMessage));
     }
 
     private static void Send(NetworkStream oStream, string sMessage) {

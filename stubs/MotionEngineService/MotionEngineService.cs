@@ -4,25 +4,19 @@
 // gaming, 2 adaptive audio, 3 adaptive gaming): REXPM is answered with it, WEXPM stores the mode it
 // carries and is answered with it, and a change is sent to every client as an NEXPM notification.
 // Usage: MotionEngineService.exe [initial mode]
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 
 namespace Stubs.MotionEngine;
 
-public class MotionEngineService : IDisposable {
+public class MotionEngineService : TcpStandIn {
 
     public const int PORT = 61555;
     private const byte STX = 0x02, ETX = 0x03, ENQ = 0x05, RS = 0x1E;
 
-    private readonly TcpListener m_oListener;
-    private readonly List<NetworkStream> m_cClients = new List<NetworkStream>();
-
-    public MotionEngineService(string sMode = "0") {
+    public MotionEngineService(string sMode = "0") : base(PORT) {
         Mode = sMode;
-        m_oListener = new TcpListener(IPAddress.Loopback, PORT);
-        m_oListener.Start();
-        new Thread(Accept) { IsBackground = true }.Start();
+        Listen();
     }
 
     public string Mode { get; private set; }
@@ -34,41 +28,21 @@ public class MotionEngineService : IDisposable {
         }
     }
 
-    public void Dispose() {
-        m_oListener.Stop();
-        lock (m_cClients) { m_cClients.ForEach(o => o.Close()); }
-    }
-
-    private void Accept() {
-        try {
-            while (true) {
-                TcpClient oClient = m_oListener.AcceptTcpClient();
-                new Thread(() => Serve(oClient.GetStream())) { IsBackground = true }.Start();
-            }
-        } catch (SocketException) { } catch (ObjectDisposedException) { } catch (InvalidOperationException) { }
-    }
-
-    private void Serve(NetworkStream oStream) {
-        lock (m_cClients) { m_cClients.Add(oStream); }
+    protected override void Serve(NetworkStream oStream) {
         var cFrame = new List<byte>();
         byte[] aBuffer = new byte[4096];
-        try {
-            int nRead;
-            while ((nRead = oStream.Read(aBuffer, 0, aBuffer.Length)) > 0) {
-                for (int i = 0; i < nRead; i++) {
-                    if (aBuffer[i] == STX) {
-                        cFrame.Clear();
-                    } else if (aBuffer[i] == ETX) {
-                        Handle(oStream, Encoding.ASCII.GetString(cFrame.Where(b => b != ENQ).ToArray()).Split((char)RS));
-                        cFrame.Clear();
-                    } else {
-                        cFrame.Add(aBuffer[i]);
-                    }
+        int nRead;
+        while ((nRead = oStream.Read(aBuffer, 0, aBuffer.Length)) > 0) {
+            for (int i = 0; i < nRead; i++) {
+                if (aBuffer[i] == STX) {
+                    cFrame.Clear();
+                } else if (aBuffer[i] == ETX) {
+                    Handle(oStream, Encoding.ASCII.GetString(cFrame.Where(b => b != ENQ).ToArray()).Split((char)RS));
+                    cFrame.Clear();
+                } else {
+                    cFrame.Add(aBuffer[i]);
                 }
             }
-        } catch (IOException) { } catch (ObjectDisposedException) { } finally {
-            lock (m_cClients) { m_cClients.Remove(oStream); }
-            oStream.Close();
         }
     }
 
@@ -82,7 +56,7 @@ public class MotionEngineService : IDisposable {
                 Mode = aFields[1];
                 Send(oStream, "WEXPM", Mode);
                 if (bChanged) {
-                    lock (m_cClients) { m_cClients.ForEach(o => Send(o, "NEXPM", Mode)); }
+                    ForEachClient(o => Send(o, "NEXPM", Mode));
                 }
                 break;
         }
