@@ -133,11 +133,14 @@ namespace telneno.HWMonitor
             }
             else if ((message is EnumerateMessage) && ((EnumerateMessage)message).GetError() == 0)
             {
-                // An error-free enumeration clears the tree and every window. Its time drives the
-                // 30-second "Refreshing" message in UpdateMessage.
+                // An error-free enumeration clears the tree and every window, on the UI thread that
+                // owns them. Its time drives the 30-second "Refreshing" message in UpdateMessage.
                 oLastReset = DateTime.Now;
-                DataManager.Instance.ClearRoot(); 
-                CloseAllWindows();
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    DataManager.Instance.ClearRoot(); 
+                    CloseAllWindows();
+                }));
             }
             // Every message is recorded, including errors and enumerations.
             Record.Add(message);
