@@ -1,7 +1,7 @@
 // STAND-IN for the web views of Auth0.OidcClient (Windows Forms). The window that the factory
 // makes is shown while the browser follows the sign-in service's answers from the start URL until
 // the service sends it to the end URL; the pages themselves are not rendered. Closing the window
-// first cancels.
+// first cancels; a page that cannot be reached is an HTTP error.
 using System.Net.Http;
 using System.Windows.Forms;
 using IdentityModel.OidcClient.Browser;
@@ -32,7 +32,13 @@ public class WebViewBrowser : IBrowser {
                 if (await Task.WhenAny(oPage, oClosed.Task) == oClosed.Task) {
                     return new BrowserResult { ResultType = BrowserResultType.UserCancel };
                 }
-                HttpResponseMessage oResponse = await oPage;
+                HttpResponseMessage oResponse;
+                try {
+                    oResponse = await oPage;
+                } catch (HttpRequestException e) {
+                    // A web view does not throw for a page it cannot load: it answers with an error.
+                    return new BrowserResult { ResultType = BrowserResultType.HttpError, Error = e.Message };
+                }
                 if (oResponse.Headers.Location == null) {
                     return new BrowserResult { ResultType = BrowserResultType.HttpError, Error = ((int)oResponse.StatusCode).ToString() };
                 }

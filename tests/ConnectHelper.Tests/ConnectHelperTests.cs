@@ -60,7 +60,7 @@ public class ConnectHelperTests : IDisposable {
     }
 
     [Fact]
-    public void Login_ARefusedRefreshRemovesTheTokenAndSignsInAgainWhileAnUnreachableServiceKeepsIt() {
+    public void Login_ARefusedRefreshRemovesTheTokenAndSignsInAgainWhileAnUnreachableServiceKeepsItAndLogoutEnds() {
         Run("0 " + m_oService.Domain + " client-1");
         m_oService.RevokeAll();
         string sRevoked = SavedToken();
@@ -76,6 +76,10 @@ public class ConnectHelperTests : IDisposable {
         m_oService.Dispose();
         Assert.Equal(2, Run("0 " + sDomain + " client-1").ExitCode);
         Assert.Equal(sSaved, SavedToken());
+
+        // The unreachable logout page is the browser's HttpError (1), which Logout negates.
+        Assert.Equal(ProgramRunner.ExitStatus(-1), Run("1 " + sDomain + " client-1").ExitCode);
+        Assert.Null(SavedToken());
     }
 
     [Fact]

@@ -22,12 +22,12 @@ public static class ProgramRunner {
         }
         using (Process oProcess = Process.Start(oStartInfo)) {
             var oError = oProcess.StandardError.ReadToEndAsync();
-            string sOutput = oProcess.StandardOutput.ReadToEnd();
+            var oOutput = oProcess.StandardOutput.ReadToEndAsync();
             if (!oProcess.WaitForExit(nTimeoutMs)) {
                 oProcess.Kill();
                 throw new TimeoutException(sExe + " " + sArguments + " did not exit");
             }
-            return (oProcess.ExitCode, sOutput + oError.Result);
+            return (oProcess.ExitCode, oOutput.Result + oError.Result);
         }
     }
 
