@@ -110,7 +110,6 @@ namespace telneno.HWMonitor
         public Point3D FrontRight { get; private set; }
         public Point3D BackLeft { get; private set; }
         public Point3D BackRight { get; private set; }
-        public Platform.EConfiguration Configuration { get; private set; }
 
         public void Init(Point3D oFrontLeft, Point3D oFrontRight, Point3D oBackLeft, Point3D oBackRight, Platform.EConfiguration eConfiguration, bool bHaveError)
         {
@@ -118,7 +117,6 @@ namespace telneno.HWMonitor
             FrontRight = oFrontRight;
             BackLeft = oBackLeft;
             BackRight = oBackRight;
-            Configuration = eConfiguration;
             Content = Scene3D.Quad(oFrontLeft, oFrontRight, oBackLeft, oBackRight, bHaveError ? Colors.IndianRed : Colors.SteelBlue);
         }
     }

@@ -13,7 +13,6 @@ namespace MahApps.Metro.Controls.Dialogs
 
     public enum MessageDialogResult
     {
-        Canceled = -1,
         Negative = 0,
         Affirmative = 1,
     }

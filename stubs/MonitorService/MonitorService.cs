@@ -33,9 +33,6 @@ public class MonitorService : TcpStandIn {
     /// <summary>Software parameters by field id.</summary>
     public Dictionary<string, string> SoftwareParameters { get; } = new Dictionary<string, string> { ["6000"] = "0" };
 
-    /// <summary>Each request line received.</summary>
-    public List<string> Requests { get; } = new List<string>();
-
     public static void Main(string[] aArgs) {
         int nMode = Array.IndexOf(aArgs, "-m"), nLayout = Array.IndexOf(aArgs, "-l");
         using (var oService = new MonitorService(PORT, nLayout >= 0 ? aArgs[nLayout + 1] : null)) {
@@ -55,7 +52,6 @@ public class MonitorService : TcpStandIn {
             var oReader = new StreamReader(oStream, Encoding.UTF8);
             for (string sLine = oReader.ReadLine(); sLine != null; sLine = oReader.ReadLine()) {
                 if (sLine.Trim().Length == 0) { continue; }
-                lock (Requests) { Requests.Add(sLine); }
                 var oRequest = new XmlDocument();
                 oRequest.LoadXml(sLine);
                 string sReply = Answer(oRequest.DocumentElement);

@@ -16,8 +16,6 @@ public abstract class TcpStandIn : IDisposable {
         m_oListener.Start();
     }
 
-    public int Port => ((IPEndPoint)m_oListener.LocalEndpoint).Port;
-
     /// <summary>Starts taking clients; the subclass calls it once it is set up.</summary>
     protected void Listen() {
         new Thread(Accept) { IsBackground = true }.Start();

@@ -39,7 +39,6 @@ public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDi
         m_cObjects = cObjects;
     }
 
-    public int Count => m_cObjects.Count;
     public IEnumerator<ManagementBaseObject> GetEnumerator() => m_cObjects.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     public void Dispose() { }

@@ -178,6 +178,5 @@ public class HWMonitorTests : IDisposable {
         var oReplayed = (GetErrorMessage)MessageFactory.Build(m_oHandler.Of<GetErrorMessage>().First().CommandXml);
         Assert.Equal(GetErrorMessage.StatusType.LOST_CONNECTION, oReplayed.Status);
         Assert.Null(MessageFactory.Build("not a message"));
-        Assert.Null(MessageFactory.Build("<Notification Type=\"7\" />"));
     }
 }

@@ -54,7 +54,7 @@ namespace telneno.InputModeControl
         public bool SetMode(InputMode eMode, bool bStartMonitorService = false)
         {
             // The helper app is started before the write request is sent, and only for an
-            // interactive session selecting ADAPTIVE_GAMING. Mono reports every session as
+            // interactive session selecting Idhc. Mono reports every session as
             // non-interactive outside Windows, where it does not implement UserInteractive.
             if ((System.Environment.UserInteractive || System.Environment.OSVersion.Platform == System.PlatformID.Unix) && eMode == InputMode.Idhc)
             {

@@ -106,14 +106,7 @@ namespace telneno.HWMonitor
         {
             public const string ComUnitId = "CommUnitId";
             public const string Cmd = "Cmd";
-            public const string NotificationType = "Type";
             public const string Error = "Error";
-        }
-
-        public static class NotificationType
-        {
-            public const string LayoutChanged = "1";
-            public const string CommUnitRemoved = "2";
         }
 
         public static string Request(string sCmd, string sCommUnitId)
@@ -155,8 +148,7 @@ namespace telneno.HWMonitor
                     }
                     return null;
                 case MessageType.Notification:
-                    string sType = XmlValidationHelper.GetXmlAttribut(oRoot, HeaderAttributes.NotificationType, "");
-                    return sType == NotificationType.LayoutChanged || sType == NotificationType.CommUnitRemoved ? new NotificationLayoutUpdateMessage(oXmlDoc, sMessage) : null;
+                    return new NotificationLayoutUpdateMessage(oXmlDoc, sMessage);
                 case MessageType.Error:
                     return new GetErrorMessage(oXmlDoc, sMessage);
                 default:

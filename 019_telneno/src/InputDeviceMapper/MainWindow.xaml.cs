@@ -411,7 +411,7 @@ namespace telneno.InputDeviceMapper
 
         private void m_oTogActif_Toggled(object sender, RoutedEventArgs e)
         {
-            // Held true around the local update and the call to BindingInput.SetActive so the
+            // Held true around the local update and the call to BindingInput.SetAdaptiveGaming so the
             // polling thread does not overwrite the switch during the change.
             m_bWaitRefreshMode = true;
             UpdateActive(m_oTogActif.IsOn);

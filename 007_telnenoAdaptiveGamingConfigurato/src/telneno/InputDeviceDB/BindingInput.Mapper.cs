@@ -1,11 +1,8 @@
-#nullable enable
-
 namespace telneno.InputDeviceDB
 {
     /// <summary>
     /// The member of 019's BindingInput that its windows (the InputDeviceMapper) call and that this
-    /// BindingInput lacks; the others stand here under 007's names (SetAdaptiveGaming,
-    /// IsAdaptiveGamingActive, SetHapticEnabled).
+    /// BindingInput lacks.
     /// </summary>
     public partial class BindingInput
     {
