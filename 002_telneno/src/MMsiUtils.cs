@@ -317,18 +317,19 @@ public class MMsiUtils {
 
     /// <summary>
     /// Yields matching subkeys from the native uninstall list, then from the 32-bit list on 64-bit
-    /// Windows; results are produced lazily, so callers that break early skip the rest.
+    /// Windows; results are produced lazily, so callers that break early skip the rest. Each key is
+    /// closed once the caller moves past it.
     /// </summary>
     private static IEnumerable<RegistryKey> GetRegKeyByDisplayName(string sProductName, bool bExactName) {
 
-        RegistryKey parentKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+        using RegistryKey parentKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
 
         string[] asNameList = parentKey.GetSubKeyNames();
         int nIndex;
 
         for (nIndex = 0; nIndex < asNameList.Length; nIndex++) {
 
-            RegistryKey subKey = parentKey.OpenSubKey(asNameList[nIndex]);
+            using RegistryKey subKey = parentKey.OpenSubKey(asNameList[nIndex]);
 
             if (IsTargetedRegKey(subKey, sProductName, bExactName)) {
                 yield return subKey;
@@ -336,13 +337,13 @@ public class MMsiUtils {
         }
 
         if (Environment.Is64BitOperatingSystem) {
-            parentKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall");
+            using RegistryKey wowParentKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall");
 
-            asNameList = parentKey.GetSubKeyNames();
+            asNameList = wowParentKey.GetSubKeyNames();
 
             for (nIndex = 0; nIndex < asNameList.Length; nIndex++) {
 
-                RegistryKey subKey = parentKey.OpenSubKey(asNameList[nIndex]);
+                using RegistryKey subKey = wowParentKey.OpenSubKey(asNameList[nIndex]);
 
                 if (IsTargetedRegKey(subKey, sProductName, bExactName)) {
                     yield return subKey;
@@ -358,12 +359,12 @@ public class MMsiUtils {
     /// </summary>
     public static string GetVersionByRegistry(ref string sProductName, bool bExactName = false) {
 
-        RegistryKey pUninstallKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+        using RegistryKey pUninstallKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
 
 
         string[] asSubKeyName = pUninstallKey.GetSubKeyNames();
         for (int i = 0; i < asSubKeyName.Length; i++) {
-            RegistryKey pTestKey = pUninstallKey.OpenSubKey(asSubKeyName[i]);
+            using RegistryKey pTestKey = pUninstallKey.OpenSubKey(asSubKeyName[i]);
 
             if (IsTargetedRegKey(pTestKey, sProductName, bExactName)) {
                 sProductName = GetRegistryValue(pTestKey, "DisplayName");
@@ -372,11 +373,11 @@ public class MMsiUtils {
         }
 
         if (Environment.Is64BitOperatingSystem) {
-            pUninstallKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall");
+            using RegistryKey pWowUninstallKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall");
 
-            asSubKeyName = pUninstallKey.GetSubKeyNames();
+            asSubKeyName = pWowUninstallKey.GetSubKeyNames();
             for (int i = 0; i < asSubKeyName.Length; i++) {
-                RegistryKey pTestKey = pUninstallKey.OpenSubKey(asSubKeyName[i]);
+                using RegistryKey pTestKey = pWowUninstallKey.OpenSubKey(asSubKeyName[i]);
 
                 if (IsTargetedRegKey(pTestKey, sProductName, bExactName)) {
                     sProductName = GetRegistryValue(pTestKey, "DisplayName");

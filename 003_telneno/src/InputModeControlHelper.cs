@@ -108,7 +108,7 @@ namespace telneno
         {
             try
             {
-                Process oProcess = new Process();
+                using Process oProcess = new Process();
                 oProcess.StartInfo.FileName = GetProcessPath();
                 // Shell execution is needed for the "runas" verb to request elevation; it also
                 // means standard error is never redirected here.

@@ -12,8 +12,7 @@ namespace MonitorConfigHelper
         {
             try
             {
-                // Only FormatException is caught, so a missing argument or a number outside the
-                // int range still throws out of Main instead of returning -1.
+                // A missing argument, text or a number outside the int range returns -1.
                 int axisRotationValue = int.Parse(args[0]);
                 // A false return maps to exit code -2.
                 if (!MRegistry.SetLocalMachineRegistryValue(MOTIONSERVICE_REGPATH, AXISROTATION_REGVALUE, axisRotationValue))
@@ -22,9 +21,9 @@ namespace MonitorConfigHelper
                 }
                 
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is IndexOutOfRangeException)
             {
-                Console.WriteLine("Unable to parse '" + args[0] + "'");
+                Console.WriteLine("Unable to parse '" + (args.Length > 0 ? args[0] : "") + "'");
                 return -1;
             }
 

@@ -219,10 +219,9 @@ namespace telneno.GlobalSettingsUpdate
                 XmlAttribute xmlAttribute = xmlNode.Attributes[sAttributeName];
                 if (xmlAttribute != null)
                 {
-                    // Convert.ChangeType uses the current culture, so "0,5" or "0.5" for a float
-                    // depends on the machine locale; a value out of range for int throws and is
-                    // caught.
-                    return (T)Convert.ChangeType(xmlAttribute.Value, typeof(T));
+                    // Read with the invariant culture, as the configuration writes its numbers ("0.5")
+                    // whatever the machine locale; a value out of range for int throws and is caught.
+                    return (T)Convert.ChangeType(xmlAttribute.Value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception)

@@ -29,7 +29,7 @@ public class MonitorConfigHelperTests {
     }
 
     [Fact]
-    public void AxisRotationWritesTheDwordOrRejectsText() {
+    public void AxisRotationWritesTheDwordOrRejectsTextAMissingValueAndAnOverflow() {
         var oRun = ProgramRunner.Run("MonitorConfigHelper.AxisRotation.exe", "90");
         Assert.Equal(0, oRun.ExitCode);
         using (RegistryKey oKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\TELNENO\MotionService")) {
@@ -39,5 +39,8 @@ public class MonitorConfigHelperTests {
         oRun = ProgramRunner.Run("MonitorConfigHelper.AxisRotation.exe", "abc");
         Assert.Equal(ProgramRunner.ExitStatus(-1), oRun.ExitCode);
         Assert.Contains("Unable to parse 'abc'", oRun.Output);
+
+        Assert.Equal(ProgramRunner.ExitStatus(-1), ProgramRunner.Run("MonitorConfigHelper.AxisRotation.exe", "99999999999").ExitCode);
+        Assert.Equal(ProgramRunner.ExitStatus(-1), ProgramRunner.Run("MonitorConfigHelper.AxisRotation.exe", "").ExitCode);
     }
 }

@@ -18,9 +18,9 @@ public class GlobalSettingsUpdateTests {
 
     private readonly string m_sDir = ProgramRunner.NewTempDir();
 
-    private (int ExitCode, string[] Saved) Run(string sArguments) {
+    private (int ExitCode, string[] Saved) Run(string sArguments, string sLocale = "C") {
         string sSaved = Path.Combine(m_sDir, "saved.json");
-        var oRun = ProgramRunner.Run(EXE, sArguments, m_sDir, new Dictionary<string, string> { ["GLOBAL_SETTINGS_FILE"] = sSaved });
+        var oRun = ProgramRunner.Run(EXE, sArguments, m_sDir, new Dictionary<string, string> { ["GLOBAL_SETTINGS_FILE"] = sSaved, ["LC_ALL"] = sLocale });
         return (oRun.ExitCode, File.Exists(sSaved) ? File.ReadAllLines(sSaved) : new string[0]);
     }
 
@@ -60,6 +60,10 @@ public class GlobalSettingsUpdateTests {
         Assert.Equal(50, aDevices[1].GetProperty("ActuatorStroke").GetInt32());
         Assert.Equal("", aDevices[1].GetProperty("ActuatorUsage").GetString());
         Assert.False(aDevices[1].TryGetProperty("MainLevel", out _));
+
+        // A machine whose locale writes "0,5" reads the file's numbers the same way.
+        File.Delete(Path.Combine(m_sDir, "saved.json"));
+        Assert.Equal(oRun.Saved, Run("-m config.xml", "de_DE.UTF-8").Saved);
     }
 
     [Fact]

@@ -87,7 +87,7 @@ public class InputModeControlTests {
     }
 
     [Fact]
-    public void TcpCommClient_ParsesSeveralFramesInOneReadAndAFrameSplitOverTwo() {
+    public void TcpCommClient_ParsesSeveralFramesInOneReadAndAFrameSplitOverThree() {
         var oListener = new TcpListener(IPAddress.Loopback, 0);
         oListener.Start();
         var oClient = new TcpCommClient();
@@ -104,7 +104,10 @@ public class InputModeControlTests {
                 oStream.Write(aSplit, 0, 4);
                 oStream.Flush();
                 Thread.Sleep(300);
-                oStream.Write(aSplit, 4, aSplit.Length - 4);
+                oStream.Write(aSplit, 4, 3);
+                oStream.Flush();
+                Thread.Sleep(300);
+                oStream.Write(aSplit, 7, aSplit.Length - 7);
                 Assert.True(SpinWait.SpinUntil(() => { lock (cReceived) { return cReceived.Count == 3; } }, 5000));
             }
         } finally {

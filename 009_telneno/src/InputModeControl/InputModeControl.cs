@@ -19,6 +19,7 @@ namespace telneno.InputModeControl
 
         private TcpCommClient m_oTcpCommClient = new();
         private AutoResetEvent m_oResponseEvent = new(false);
+        private CommandType m_eAwaitedReply; // The command of the request waiting for its reply
         private int m_nResponseTimeoutMs = 5000; // Timeout in milliseconds
 
         public InputModeControl()
@@ -35,6 +36,7 @@ namespace telneno.InputModeControl
         {
             CommandRequest request = new(new List<string> { CommandType.REXPM.ToString() }, true);
 
+            m_eAwaitedReply = CommandType.REXPM;
             m_oTcpCommClient.Send(request.GetData(), 0, request.GetDataSize());
 
             // Wait for response with timeout
@@ -64,6 +66,7 @@ namespace telneno.InputModeControl
             if (ConvertToExperienceModeString(eMode, out string sExperienceMode))
             {
                 CommandRequest oCommandRequest = new(new List<string> { CommandType.WEXPM.ToString(), sExperienceMode }, true);
+                m_eAwaitedReply = CommandType.WEXPM;
                 m_oTcpCommClient.Send(oCommandRequest.GetData(), 0, oCommandRequest.GetDataSize());
 
                 // Wait for response with timeout
@@ -72,7 +75,7 @@ namespace telneno.InputModeControl
                     InputModeControlHelper.LogError("Timeout waiting for response");
                     return false;
                 }
-                // Only the arrival of a reply is checked, not its content.
+                // Only the arrival of the WEXPM reply is checked, not its content.
                 return true;
             }
             return false;
@@ -134,8 +137,8 @@ namespace telneno.InputModeControl
 
 
         /// <summary>
-        /// Any complete message with a known command signals the waiting call, not only a REXPM
-        /// reply.
+        /// Only the reply to the waiting request signals it, so a late reply to an earlier request or
+        /// a notification does not end the wait.
         /// </summary>
         private void OnNewRequestReceived(CommandRequest oCommandRequest)
         {
@@ -162,7 +165,10 @@ namespace telneno.InputModeControl
                 }
 
                 // Signal that we received a response
-                m_oResponseEvent.Set();
+                if (eCommandType.Value == m_eAwaitedReply)
+                {
+                    m_oResponseEvent.Set();
+                }
             }
         }
     }

@@ -69,8 +69,8 @@ namespace telneno.InputModeControl
                 // in the help text can still reach SetMode.
                 if (int.TryParse(aArgs[nIndex + 1], out int nReceivedMode) && Enum.IsDefined(typeof(InputMode), nReceivedMode))
                 {
-                    // SetMode returns true when any reply arrives before the timeout, so Success
-                    // does not mean the service accepted the mode.
+                    // SetMode returns true when the write's reply arrives before the timeout, so
+                    // Success does not mean the service accepted the mode.
                     if (oInputModeControl.SetMode((InputMode)nReceivedMode, true))
                     {
                         return (int)ExitCode.Success;

@@ -131,7 +131,8 @@ namespace telneno.RmtCtrlComm
                     m_nRawRequestUsed = 0;
                 }
 
-                int nDataReadCount = nDataSize - nStart.Value;
+                // Without an STX the whole chunk continues the buffered frame.
+                int nDataReadCount = nDataSize - (nStart ?? 0);
 
                 if (m_nRawRequestUsed + nDataReadCount >= MAX_BUFFER_SIZE)
                 {
