@@ -60,11 +60,16 @@ namespace telneno.AdaptiveGamingConfigurator
                 SetName(Profile.Name);
                 // Templates cannot be edited in place or deleted, so those menu entries are taken
                 // out of the popup. Removing an absent child does nothing, so repeated calls are
-                // harmless, but the buttons are never put back once removed.
+                // harmless, and the buttons are put back once the header shows a user profile.
                 if (Profile.Type != 0)
                 {
                     m_oPnlPopup.Children.Remove(m_oBtnEdit);
                     m_oPnlPopup.Children.Remove(m_oBtnDelete);
+                }
+                else if (!m_oPnlPopup.Children.Contains(m_oBtnEdit))
+                {
+                    m_oPnlPopup.Children.Insert(0, m_oBtnEdit);
+                    m_oPnlPopup.Children.Add(m_oBtnDelete);
                 }
             }
         }
@@ -211,7 +216,7 @@ namespace telneno.AdaptiveGamingConfigurator
                 string sDBProfile = BindingInput.GetInstance().GetProfile(Profile.Id);
                 // True means there are unsaved changes: either nothing is stored for this id or
                 // the serialized profile differs from the stored text. This check is
-                // case-sensitive, unlike SaveNormal.
+                // case-sensitive, as in SaveNormal.
                 return string.IsNullOrWhiteSpace(sDBProfile) || Profile.ToString() != sDBProfile;
             }
             return false;
@@ -268,7 +273,7 @@ namespace telneno.AdaptiveGamingConfigurator
                 DatabaseManager.GetProfiles().Add(oProfile);
                 oBindingInput.SetActiveProfile(oProfile.Id);
             }
-            else if (!sProfile.Equals(sOriginalProfile, StringComparison.OrdinalIgnoreCase))
+            else if (!sProfile.Equals(sOriginalProfile, StringComparison.Ordinal))
             {
                 // El perfil es diferente, se actualiza
                 oBindingInput.UpdateProfile(sProfile);

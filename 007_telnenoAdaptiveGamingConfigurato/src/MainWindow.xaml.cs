@@ -110,7 +110,10 @@ namespace telneno.AdaptiveGamingConfigurator
                 // Reload only when the active id differs from the selected one. This keeps this
                 // window's own SetActiveProfile calls from reloading the profile again.
                 if (SelectedProfile?.Id != e.m_sActiveProfileId)
+                {
                     UpdateActiveProfile(e.m_sActiveProfileId);
+                    LoadProject();
+                }
             });
         }
 
@@ -197,9 +200,9 @@ namespace telneno.AdaptiveGamingConfigurator
             {
                 // Index 0 is always the custom header, because that category is forced visible.
                 // With custom profiles, index 1 is the first one. Without them, index 1 is the
-                // next header and index 2 its first profile. The Tag check below skips the pick
-                // when that item is a header.
-                ListViewItem oFirstItem = !bHasCustomProfiles
+                // next header and index 2, if any, its first profile. The Tag check below skips
+                // the pick when that item is a header.
+                ListViewItem oFirstItem = !bHasCustomProfiles && m_oPnlProjects.Items.Count > 2
                     ? (ListViewItem)m_oPnlProjects.Items[2]
                     : (ListViewItem)m_oPnlProjects.Items[1];
 
@@ -724,8 +727,8 @@ namespace telneno.AdaptiveGamingConfigurator
             bool bIsHapticEnabled = m_oTogHapticEnabled.IsOn;
             try
             {
-                // Haptics are muted for the mapping popup and turned back on in finally only if
-                // they were on before.
+                // Haptics are muted for the mapping popup and turned back on in finally, once the
+                // popup has closed, only if they were on before.
                 if (bIsHapticEnabled)
                     BindingInput.GetInstance().SetHapticEnabled(false);
 
@@ -734,6 +737,7 @@ namespace telneno.AdaptiveGamingConfigurator
 
                 m_oPnlDialog = new CustomDialog() { Content = oPopMapping };
                 await this.ShowMetroDialogAsync(m_oPnlDialog);
+                await m_oPnlDialog.WaitUntilUnloadedAsync();
             }
             finally
             {

@@ -120,6 +120,13 @@ namespace telneno.AdaptiveGamingConfigurator
 
         public void Stop()
         {
+            // A pending delay window is dropped with its readings, so it cannot report after the
+            // stop and a popup shown again starts a new one.
+            Tools.TimerDoneEvent -= OnInputTimerDone;
+            m_bFirstReceived = false;
+            m_cInputMappings.Clear();
+            m_cFirstInputMappings.Clear();
+
             // The null check makes repeated calls harmless. The handler is removed before the
             // binding is stopped.
             if (m_oBind != null)

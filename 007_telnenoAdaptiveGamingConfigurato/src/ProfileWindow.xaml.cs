@@ -107,7 +107,9 @@ namespace telneno.AdaptiveGamingConfigurator
                 Save();
                 m_oPnlProfile.Children.Clear();
                 m_cVuMeter.Clear();
-                // The header is created fresh on every load and bound to the current Profile.
+                // The header is created fresh on every load, in place of the previous one, and
+                // bound to the current Profile.
+                m_oGridProfile.Children.Remove(m_oHeader);
                 m_oHeader = new InputMapperHeader(m_oFormParent) { Profile = Profile };
                 Grid.SetRow(m_oHeader, 0);
                 m_oGridProfile.Children.Add(m_oHeader);
@@ -118,6 +120,7 @@ namespace telneno.AdaptiveGamingConfigurator
                 oTxtNote.LostFocus += TextLostFocus;
                 m_oPnlProfile.Children.Add(oTxtNote);
 
+                m_oGridProfile.Children.Remove(m_oDeviceList);
                 m_oDeviceList = new DeviceList(Profile) { Height = 220 };
                 Grid.SetRow(m_oDeviceList, 1);
                 m_oGridProfile.Children.Add(m_oDeviceList);
@@ -991,6 +994,10 @@ namespace telneno.AdaptiveGamingConfigurator
                 foreach (ProfileEffect oProfileEffect in oChildProfile.Effects)
                 {
                     Effect? oEffect = DatabaseManager.GetEffect(oProfileEffect.EffectType);
+                    // As at the top level, an effect type unknown to the database is not shown,
+                    // and its data stays in the sub-profile.
+                    if (oEffect == null)
+                        continue;
                     Expander oExpander = new Expander
                     {
                         Header = AddHeaderEffect(oChildProfile, oProfileEffect, oEffect),
@@ -1603,7 +1610,7 @@ namespace telneno.AdaptiveGamingConfigurator
                     // only the Name set above.
                     if (bAdd)
                     {
-                        oGroup.Id = DatabaseManager.GetNextProfileGroupID(oChildProfile);
+                        oChildProfile.Id = DatabaseManager.GetNextProfileGroupID(oChildProfile);
                         oGroup.AddProfile(oChildProfile);
                     }
 

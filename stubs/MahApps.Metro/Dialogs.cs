@@ -28,6 +28,14 @@ namespace MahApps.Metro.Controls.Dialogs
     public class BaseMetroDialog : ContentControl
     {
         internal Window Host { get; set; }
+
+        /// <summary>Ends when the dialog leaves its window, as when it is hidden.</summary>
+        public Task WaitUntilUnloadedAsync()
+        {
+            var oUnloaded = new TaskCompletionSource<object>();
+            Unloaded += (s, e) => oUnloaded.TrySetResult(null);
+            return oUnloaded.Task;
+        }
     }
 
     public class CustomDialog : BaseMetroDialog

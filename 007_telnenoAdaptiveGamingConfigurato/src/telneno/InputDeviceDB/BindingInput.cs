@@ -125,14 +125,15 @@ namespace telneno.InputDeviceDB
                 return;
             };
 
-            // The indexer overwrites any entry already held under this instance id.
-            m_cInputDeviceInfo[nInstanceId] = oInputDeviceIdentificationManaged;
+            // The indexer overwrites any entry already held under this instance id. The lock keeps
+            // the UI's reads (GetDevices, IsDeviceMissing) off a dictionary being written here.
+            lock (m_cInputDeviceInfo) { m_cInputDeviceInfo[nInstanceId] = oInputDeviceIdentificationManaged; }
             OnInputDevicesUpdated();
         }
         public void InputDeviceRemoved(int nInstanceId)
         {
             // Removing an unknown id is a no-op but still raises the update event.
-            m_cInputDeviceInfo.Remove(nInstanceId);
+            lock (m_cInputDeviceInfo) { m_cInputDeviceInfo.Remove(nInstanceId); }
             OnInputDevicesUpdated();
         }
 
@@ -494,14 +495,17 @@ namespace telneno.InputDeviceDB
         #region Input Mapping
         public Dictionary<int, InputDeviceInfo.InputDeviceIdentificationManaged> GetDevices()
         {
-            return m_cInputDeviceInfo;
+            lock (m_cInputDeviceInfo) { return new Dictionary<int, InputDeviceInfo.InputDeviceIdentificationManaged>(m_cInputDeviceInfo); }
         }
         public bool IsDeviceMissing(int nVendorId, int nProductId)
         {
             // Any connected instance with the same vendor and product counts as present.
-            return !m_cInputDeviceInfo.Any(
-                oDevice => oDevice.Value.m_nVendor == nVendorId
-                    && oDevice.Value.m_nProduct == nProductId);
+            lock (m_cInputDeviceInfo)
+            {
+                return !m_cInputDeviceInfo.Any(
+                    oDevice => oDevice.Value.m_nVendor == nVendorId
+                        && oDevice.Value.m_nProduct == nProductId);
+            }
         }
         #endregion
         public class VuMeter
