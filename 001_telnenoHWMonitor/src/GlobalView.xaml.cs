@@ -101,7 +101,9 @@ namespace telneno.HWMonitor
                 DataManager.StatusEmpty += DataManager_StatusEmpty;
 
 
-                this.m_oRunInitaleConnection = new Thread(() => TryToConnect(oCommunicationController));
+                // A background thread, so retrying does not keep the process alive once the window
+                // has closed.
+                this.m_oRunInitaleConnection = new Thread(() => TryToConnect(oCommunicationController)) { IsBackground = true };
                 this.m_oRunInitaleConnection.Start();
 
                 Version oVersion = Assembly.GetExecutingAssembly().GetName().Version;
@@ -639,7 +641,7 @@ namespace telneno.HWMonitor
                             MessageBox.Show("Recording Complete", "TELNENO", MessageBoxImage.Warning);
                         }
                     }
-                    catch (System.Xml.XmlException IOXML)
+                    catch (Exception IOXML) when (IOXML is System.Xml.XmlException || IOXML is System.IO.IOException || IOXML is UnauthorizedAccessException)
                     {
                         MessageBox.Show(IOXML.Message, "An error has occurred.", MessageBoxImage.Error);
                         ErrorClass.GetInstance.Write(IOXML);
@@ -662,7 +664,7 @@ namespace telneno.HWMonitor
                             MessageBox.Show("Snapshot Complete", "TELNENO", MessageBoxImage.Warning);
                         }
                     }
-                    catch (System.Xml.XmlException IOXML)
+                    catch (Exception IOXML) when (IOXML is System.Xml.XmlException || IOXML is System.IO.IOException || IOXML is UnauthorizedAccessException)
                     {
                         MessageBox.Show(IOXML.Message, "An error has occurred.", MessageBoxImage.Error);
                         ErrorClass.GetInstance.Write(IOXML);

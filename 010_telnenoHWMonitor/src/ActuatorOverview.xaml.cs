@@ -170,7 +170,7 @@ namespace telneno.HWMonitor
         {
             foreach (MenuItem oItem in oMenu.Items)
             {
-                oItem.MouseDown -= ContextItemClick;
+                oItem.Click -= ContextItemClick;
             }
             oMenu.Items.Clear();
         }

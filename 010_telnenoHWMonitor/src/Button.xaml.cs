@@ -99,12 +99,12 @@ namespace telneno.HWMonitor
         }
 
         /// <summary>
-        /// Click fires on press, not on release. The Down guard stops a repeated MouseDown from
-        /// raising it twice.
+        /// Click fires on press, not on release, and not while the button is disabled. The Down
+        /// guard stops a repeated MouseDown from raising it twice.
         /// </summary>
         private void m_oImage_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (eButtonState != ButtonState.Down)
+            if (bEnabled && eButtonState != ButtonState.Down)
             {
                 eButtonState = ButtonState.Down;
                 this.Update();

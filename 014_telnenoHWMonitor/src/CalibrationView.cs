@@ -291,6 +291,9 @@ namespace telneno.HWMonitor
                                     // the same way as SUCCESS.
                                     case EMotionServiceTestErrorType.NO_TEST_REQUIRED:
                                         {
+                                            // The last silent test is a step too, as in the
+                                            // branch below, so Previous can replay it.
+                                            nPostAbs++;
                                             SilentTest();
                                             return true;
                                         }

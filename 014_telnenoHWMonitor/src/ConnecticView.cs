@@ -223,9 +223,12 @@ namespace telneno.HWMonitor
         return;
       }
 
+      // A milder colour does not cover a more severe one already shown, as when a yellow alarm
+      // follows a red one under the same parent.
+      Component.eAlarmColor eShown = oDictBitmap.FirstOrDefault(o => o.Value == ((System.Windows.Controls.Image)header.Children[0]).Source).Key;
       header.Children.RemoveAt(0);
       System.Windows.Controls.Image oImage = new System.Windows.Controls.Image();
-      oImage.Source = oDictBitmap[oStatus];
+      oImage.Source = oDictBitmap[eShown > oStatus ? eShown : oStatus];
       header.Children.Insert(0, oImage);
       ((InfoTree)parentItem.Tag).IsAlertMaster = true;
 
@@ -598,12 +601,12 @@ namespace telneno.HWMonitor
 
     private static void ClearMergeNode(System.Windows.Controls.TreeView m_oTreeView, System.Windows.Controls.TreeViewItem rootItem)
     {
-      // This looks at the children of the single top item, but it removes the unmatched ones from
-      // the TreeView's own Items collection. ToList takes a snapshot first, so the foreach does
-      // not walk a collection while it is being changed.
+      // This looks at the children of the single top item and removes the unmatched ones from it.
+      // ToList takes a snapshot first, so the foreach does not walk a collection while it is being
+      // changed.
       foreach (var n in ((System.Windows.Controls.TreeViewItem)m_oTreeView.Items[0]).Items.Cast<System.Windows.Controls.TreeViewItem>().Select(oTreeViewItem => new { oTreeViewItem, Value = ((System.Windows.Controls.StackPanel)oTreeViewItem.Header).Children[1] }).Where(e => SearchNode(e.Value, rootItem) == null).Select(e => e.oTreeViewItem).ToList())
       {
-        m_oTreeView.Items.Remove(n);
+        ((System.Windows.Controls.TreeViewItem)m_oTreeView.Items[0]).Items.Remove(n);
       }
     }
 
@@ -652,9 +655,8 @@ namespace telneno.HWMonitor
           if (itemFind == null)
           {
             // oItemSource belongs to rootItem, and a TreeViewItem can only have one logical
-            // parent. So its header is moved onto a new item and attached to the view, and the
-            // source item keeps a null Header. The source's own children and Tag are not carried
-            // over.
+            // parent. So its header, Tag and children are moved onto a new item attached to the
+            // view, and the source item keeps a null Header.
             if (oItemSource.Parent != null)
             {
               System.Windows.Controls.TreeViewItem foo = new System.Windows.Controls.TreeViewItem();
@@ -662,6 +664,8 @@ namespace telneno.HWMonitor
 
               oItemSource.Header = null;
               foo.Header = info;
+              foo.Tag = oItemSource.Tag;
+              foreach (var oChild in oItemSource.Items.Cast<System.Windows.Controls.TreeViewItem>().ToList()) { oItemSource.Items.Remove(oChild); foo.Items.Add(oChild); }
 
               ((System.Windows.Controls.TreeViewItem)m_oTreeView.Items[0]).Items.Add(foo);
             }
@@ -702,10 +706,11 @@ namespace telneno.HWMonitor
             var info = (System.Windows.Controls.StackPanel)oItemSource.Header;
             oItemSource.Header = null;
             foo.Header = info;
+            foo.Tag = oItemSource.Tag;
+            foreach (var oChild in oItemSource.Items.Cast<System.Windows.Controls.TreeViewItem>().ToList()) { oItemSource.Items.Remove(oChild); foo.Items.Add(oChild); }
 
-            // Only the header is moved here. The Tag is read from the source item to decide where
-            // to place the new item and whether to light its ancestors. The new item itself is
-            // left without a Tag.
+            // The header, Tag and children are moved here. The Tag decides where to place the new
+            // item and whether to light its ancestors.
             InfoTree oTreeViewItemTag = (InfoTree)oItemSource.Tag;
             if (oTreeViewItemTag != null)
             {

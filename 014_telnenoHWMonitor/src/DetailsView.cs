@@ -374,8 +374,11 @@ namespace telneno.HWMonitor
             {
                 foreach (var oRow in oRows)
                 {
-                    // Unlike the single-column merge, a null FieldName is not skipped; it is added
-                    // as a row each time and later makes ToDictionary throw.
+                    // As in the single-column merge, a row without a field name is skipped, so
+                    // ToDictionary never meets a null key.
+                    if (oRow.FieldName == null)
+                        continue;
+
                     var sFieldName = oRow.FieldName;
                     var nIndex = findRowMulti(oGrid, sFieldName);
                     if (nIndex == -1)

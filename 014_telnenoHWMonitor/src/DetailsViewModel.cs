@@ -166,6 +166,7 @@ namespace telneno.HWMonitor
             m_oAcmFields.Clear();
             m_oPlatformFields.Clear();
             m_oComUnitFields.Clear();
+            m_oSelectedAcmActuators.Clear();
 
             // The cast assumes the platform's parent is a CommunicationUnit; when there is no
             // parent both the unit and platform tables stay empty.
@@ -216,8 +217,7 @@ namespace telneno.HWMonitor
                 // Fill Acm fields
                 FillAcmFields(oAcm);
 
-                // Fill list of actuators
-                m_oSelectedAcmActuators.Clear();
+                // Fill list of actuators, those of every ACM
                 foreach (Actuator oActuator in oAcm.ChildrenClone)
                 {
                     m_oSelectedAcmActuators.Add(oActuator);

@@ -469,8 +469,10 @@ namespace telneno.HWMonitor
                 {
                     try
                     {
-                        // Cleared on the UI thread, after the stop attempts.
-                        oFrmTestActif = null;
+                        // Cleared on the UI thread, after the stop attempts, unless another
+                        // window's test has started meanwhile and become the active tester.
+                        if (oFrmTestActif == this)
+                            oFrmTestActif = null;
                         btnTest.IsChecked = false;
                         btnTest.Content = "Test Platform";
                         btnResetMotion.IsEnabled = true;

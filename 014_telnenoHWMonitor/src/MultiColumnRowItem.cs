@@ -37,9 +37,9 @@ namespace telneno.HWMonitor
             set;
         }
 
-        public string ToString
+        public override string ToString()
         {
-            get => m_oField.ValueToString();
+            return m_oField.ValueToString();
         }
         #endregion
     }

@@ -159,11 +159,11 @@ namespace telneno.HWMonitor
         {
             try
             {
-                // Null characters are stripped because the save path writes each char as two
-                // bytes, so the text read back contains zero bytes.
+                // The save path writes each char as its two UTF-16 bytes, so the text is read back
+                // as UTF-16; any null character is stripped.
                 m_oXml = new XmlDocument
                 {
-                    InnerXml = File.ReadAllText(sFile, Encoding.GetEncoding("UTF-7")).Replace("\0", "")
+                    InnerXml = File.ReadAllText(sFile, Encoding.Unicode).Replace("\0", "")
                 };
 
                 // Replay runs on its own thread because it sleeps through the recorded timing;
@@ -275,15 +275,18 @@ namespace telneno.HWMonitor
             string sXml = message.CommandXml;
 
             // A message is stored only when its XML differs from the last one of the same type, so
-            // unchanged repeats are dropped.
-            if(m_cListRecord.TryGetValue(oType, out string sStoredXml))
+            // unchanged repeats are dropped. The map is cleared by SaveRecord under the same lock.
+            lock (m_cRecords)
             {
-                if (sStoredXml.Equals(sXml, StringComparison.Ordinal)) return;
-                m_cListRecord[oType] = sXml;
-            }
-            else
-            {
-                m_cListRecord.Add(oType, sXml);
+                if(m_cListRecord.TryGetValue(oType, out string sStoredXml))
+                {
+                    if (sStoredXml.Equals(sXml, StringComparison.Ordinal)) return;
+                    m_cListRecord[oType] = sXml;
+                }
+                else
+                {
+                    m_cListRecord.Add(oType, sXml);
+                }
             }
 
             lock (m_cRecords)
@@ -343,7 +346,7 @@ namespace telneno.HWMonitor
                 foreach (RecordItem oItem in m_cRecords)
                 {
                     XmlElement oRecord = oXmlDoc.CreateElement(string.Empty, "Record", string.Empty);
-                    oRecord.SetAttribute("Date", oItem.m_oTime.ToString("yyyy-MM-dd'T'HH:mm:ss.fffffffZ"));
+                    oRecord.SetAttribute("Date", oItem.m_oTime.ToString("yyyy-MM-dd'T'HH:mm:ss.fffffffZ", CultureInfo.InvariantCulture));
 
                     oRecords.AppendChild(oRecord);
                     oRecord.InnerXml = RemoveXmlDeclaration(oItem.m_sValue);
@@ -370,8 +373,8 @@ namespace telneno.HWMonitor
                 } while (sContent != sContentAfter);
 
 
-                // Each char is copied as its two raw UTF-16 bytes, which is why the loader must
-                // remove the zero bytes this creates for ASCII text.
+                // Each char is copied as its two raw UTF-16 bytes, which is why the loader reads
+                // the text as UTF-16.
                 byte[] oContent = new byte[sContent.Length * 2];
                 Buffer.BlockCopy(sContent.ToCharArray(), 0, oContent, 0, oContent.Length);
                 zipOutputStream.Write(oContent, 0, oContent.Length);
@@ -395,6 +398,7 @@ namespace telneno.HWMonitor
                 // after a save.
                 m_cRecords.Clear();
                 m_cListRecord.Clear();
+                m_nCount = 0;
             }
         }
         #endregion

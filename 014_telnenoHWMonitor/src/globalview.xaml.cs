@@ -63,7 +63,7 @@ namespace telneno.HWMonitor
         m_oRunInitaleConnection = new Thread(() =>
         {
           TryToConnect(oCommunicationController);
-        });
+        }) { IsBackground = true };
         m_oRunInitaleConnection.Start();
         // Show the version
         System.Version version = Assembly.GetExecutingAssembly().GetName().Version;
@@ -529,7 +529,7 @@ namespace telneno.HWMonitor
                 MessageBox.Show("Recording Complete", "TELNENO", MessageBoxImage.Warning);
               }
             }
-            catch (XmlException exception)
+            catch (Exception exception) when (exception is XmlException || exception is System.IO.IOException || exception is UnauthorizedAccessException)
             {
               MessageBox.Show(exception.Message, "An error has occurred.", MessageBoxImage.Error);
               ErrorClass.GetInstance.Write(exception);
@@ -553,7 +553,7 @@ namespace telneno.HWMonitor
                 MessageBox.Show("Snapshot Complete", "TELNENO", MessageBoxImage.Warning);
               }
             }
-            catch (XmlException exception)
+            catch (Exception exception) when (exception is XmlException || exception is System.IO.IOException || exception is UnauthorizedAccessException)
             {
               MessageBox.Show(exception.Message, "An error has occurred.", MessageBoxImage.Error);
               ErrorClass.GetInstance.Write(exception);

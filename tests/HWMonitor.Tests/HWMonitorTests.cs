@@ -1,7 +1,9 @@
+using System.Globalization;
 using System.Xml;
 using Stubs.MonitorService;
 using telneno.HWMonitor;
 using Xunit;
+using Record = telneno.HWMonitor.Record;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -148,6 +150,37 @@ public class HWMonitorTests : IDisposable {
         XmlDocument oSnapshot = DataManager.Instance.XmlDocument;
         Assert.NotNull(oSnapshot.SelectSingleNode("TelneNo.HWMonitor/Layout/CommUnit[@Id='KCU-1']/Platform/Acm/Actuator[@Location='(1,-1)']"));
         Assert.NotNull(oSnapshot.SelectSingleNode("TelneNo.HWMonitor/Status/CommUnit[@Id='KCU-1']/Platform/Acm/Actuator/Field[@Name='Overheat']"));
+    }
+
+    [Fact]
+    public void ARecord_IsSavedAndPlayedBackAndTakesNewMessagesAfterASave() {
+        WaitUntil(() => Unit != null);
+        string sDir = Path.GetDirectoryName(m_sLayoutFile), sFile = Path.Combine(sDir, "record.dsmz");
+
+        // A save after more than 10000 messages empties the buffer, which then takes new ones.
+        for (int i = 0; i <= 10001; i++) {
+            Record.Add(MessageFactory.Build("<Notification Type=\"1\" CommUnitId=\"" + i + "\" />"));
+        }
+        Record.SaveRecord(Path.Combine(sDir, "full.dsmz"));
+        Record.Add(MessageFactory.Build("<Notification Type=\"1\" CommUnitId=\"next\" />"));
+        Record.SaveRecord(Path.Combine(sDir, "next.dsmz"));
+
+        // Recorded where times are written with dots, and replayed with the unit's name intact.
+        CultureInfo oCulture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+        try {
+            Record.Add(MessageFactory.Build("<Reply Cmd=\"GetLayout\" CommUnitId=\"KCU-1\" Error=\"0\">" + UNIT.Replace("Living room", "Salle + jeu é") + "</Reply>"));
+            Record.SaveRecord(sFile);
+        } finally {
+            CultureInfo.CurrentCulture = oCulture;
+        }
+        string sReplayed = null;
+        var oRecord = new Record();
+        oRecord.Progress += (o, nValue, oDuration) => { if (nValue == 100) sReplayed = Unit?.Name; };
+        oRecord.Start(sFile);
+        WaitUntil(() => sReplayed != null);
+        Assert.Equal("Salle + jeu é", sReplayed);
+        WaitUntil(() => !Record.IsInRecord);
     }
 
     [Fact]
