@@ -8,7 +8,8 @@ namespace telneno.ConnectHelper
 {
     /// <summary>
     /// Hidden host form that gives the browser flow a message loop. It stores the flow's result in
-    /// Program.nResults, then closes so Application.Run returns.
+    /// Program.nResults, or the exception that ended it in Program.g_oFlowException, then closes
+    /// so Application.Run returns.
     /// </summary>
     public class FakeForm : Form
     {
@@ -32,7 +33,14 @@ namespace telneno.ConnectHelper
         private async void FakeForm_Load(object sender, EventArgs e)
         {
             Visible = false; // Hide form window.
-            Program.nResults = await Init(m_oOpts);
+            try
+            {
+                Program.nResults = await Init(m_oOpts);
+            }
+            catch (Exception oException)
+            {
+                Program.g_oFlowException = oException;
+            }
             Close();
         }
         

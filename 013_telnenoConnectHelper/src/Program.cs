@@ -17,6 +17,7 @@ namespace telneno.ConnectHelper
         public static string[] aArgs;
         public static int nResults;
         public static string g_sRefreshToken;
+        public static Exception g_oFlowException;
         private static CommandLineOptions m_oOps;
         
         [DllImport("kernel32.dll")]
@@ -120,6 +121,9 @@ namespace telneno.ConnectHelper
             // caller.
             AttachConsole(ATTACH_PARENT_PROCESS);
             Application.Run(new FakeForm(oOpts));
+            // A flow that threw is thrown again here, so Main's error handling applies to it.
+            if (g_oFlowException != null)
+                throw g_oFlowException;
             return nResults;
         }
     }

@@ -129,7 +129,7 @@ namespace telneno.ConnectHelper
             }
 
             using var oContentStream = await oResponseMessage.Content.ReadAsStreamAsync(oCancellationToken);
-            var oDocument = await JsonDocument.ParseAsync(oContentStream, cancellationToken: oCancellationToken);
+            using var oDocument = await JsonDocument.ParseAsync(oContentStream, cancellationToken: oCancellationToken);
 
             // GetProperty throws if a field is absent, and First throws if there is no name claim.
             // TryLoginFromSavedSession's catch turns either into (false, false) without deleting

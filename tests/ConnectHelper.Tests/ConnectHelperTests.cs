@@ -83,13 +83,16 @@ public class ConnectHelperTests : IDisposable {
     }
 
     [Fact]
-    public void Logout_RemovesTheSavedTokenAndSignsOutInTheBrowser() {
+    public void Logout_RemovesTheSavedTokenAndSignsOutInTheBrowserAndAThrowingLogoutEndsThroughMain() {
         Run("0 " + m_oService.Domain + " client-1");
 
         Assert.Equal(1, Run("1 " + m_oService.Domain + " client-1").ExitCode);
 
         Assert.Null(SavedToken());
         Assert.Contains("GET /v2/logout", m_oService.Requests);
+
+        // A logout that throws ends through Main's error handling.
+        Assert.Equal(ProgramRunner.ExitStatus(-404), Run("1 \"bad host:1\" client-1").ExitCode);
     }
 
     [Fact]

@@ -44,11 +44,13 @@ namespace DevicePanelUI.Controls
 		public override decimal Value
 		{
 			// Display = 10^((raw + Offset) ÷ ScaleFactor). With offset 0 and scale 1, raw 2 shows
-			// as 100. A raw value of 0 or below shows as 0.
-			get { return LinToLog(ClipValue(InternalValue)); }
+			// as 100. A raw value of 0 or below shows as 0. The raw value is clipped to the log of
+			// Minimum and Maximum, so the display stays within them (and within decimal's range).
+			get { return LinToLog(ClipLinValue(InternalValue)); }
 			// Inverse: raw = ScaleFactor × log10(display) − Offset, rounded to the numeric's
-			// decimal places, so 100 gives 2. Display values of 0 or below map to raw 0.
-			set { InternalValue = LogToLin(ClipLinValue(value)); }
+			// decimal places, so 100 gives 2, then clipped the same way. Display values of 0 or
+			// below map to raw 0.
+			set { InternalValue = ClipLinValue(LogToLin(value)); }
 		}
 
 		protected decimal ClipLinValue(decimal dLinValue)

@@ -107,8 +107,8 @@ namespace telneno.DevicePanelUI
             try
             {
                 // Any decoding or XML parsing failure is caught and returned as null, and Process
-                // ignores null.
-                string sMessage = Encoding.GetEncoding("UTF-7").GetString(aMessage);
+                // ignores null. The monitor service writes its messages in UTF-8.
+                string sMessage = Encoding.UTF8.GetString(aMessage);
                 return Build(sMessage);
             }
             catch (Exception)
