@@ -32,11 +32,10 @@ namespace telneno.HWMonitor
         {
             if (!Value)
             {
-                // The unit is appended only to the "Off" text, not to "On".
                 return "Off" + Unit;
             }
 
-            return "On";
+            return "On" + Unit;
         }
 
         /// <summary>

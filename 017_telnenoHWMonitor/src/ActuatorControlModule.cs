@@ -81,9 +81,9 @@ namespace telneno.HWMonitor
 			{
 				Index = oAxis.Index;
 			}
-			// Id, Serial and Address default to "" and are never null here, so these branches
-			// always copy, even when the value is empty.
-			if (oAxis.Id != null)
+			// Id, Serial and Address default to "", so a blank value leaves the known one, as for
+			// TypeName.
+			if (!string.IsNullOrWhiteSpace(oAxis.Id))
 			{
 				Id = oAxis.Id;
 			}
@@ -99,11 +99,11 @@ namespace telneno.HWMonitor
 			{
 				m_sVersion = oAxis.m_sVersion;
 			}
-			if (oAxis.Serial != null)
+			if (!string.IsNullOrWhiteSpace(oAxis.Serial))
 			{
 				Serial = oAxis.Serial;
 			}
-			if (oAxis.Address != null)
+			if (!string.IsNullOrWhiteSpace(oAxis.Address))
 			{
 				Address = oAxis.Address;
 			}

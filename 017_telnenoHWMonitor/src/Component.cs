@@ -667,10 +667,14 @@ namespace telneno.HWMonitor
                 }
             }
 
-            // Runs after the lock is released. The dropped nodes stay in m_children, and only the
-            // removed list and the events record that they are gone.
+            // Runs after the lock is released. The dropped nodes leave m_children and go to the
+            // removed list, from which a later snapshot that lists them again takes them back.
             foreach (var oOldComponent in m_componentList)
             {
+                lock (m_children)
+                {
+                    m_children.Remove(oOldComponent.Value);
+                }
                 oOldComponent.Value.FireRemoveAll();
 
                 if (!oListRemoved.ContainsKey(oOldComponent.Key))

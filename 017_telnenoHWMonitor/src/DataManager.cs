@@ -297,8 +297,9 @@ namespace telneno.HWMonitor
                     foreach(var commUnit in commUnitList) {
                         m_rootNode.RemoveComponent(commUnit);
                     }
-                    // Raises the event when the root is left with no communication units.
-                    if(m_rootNode.Children.Count == 0) {
+                    // Raises the event when the root is left with no communication units. With no
+                    // tree yet (or after ClearRoot) there is nothing to remove.
+                    if(m_rootNode?.Children.Count == 0) {
                         // We just removed the last child, the root, so we send an event.
                         OnNodeRemoved(new EventArgs());
                     }

@@ -155,11 +155,10 @@ namespace telneno.HWMonitor
         {
             get
             {
-                // Works on a snapshot of the ACMs. Each ACM's own children are read without a
-                // lock.
+                // Works on a snapshot of the ACMs and of each ACM's own children.
                 return this.ChildrenClone.Cast<ActuatorControlModule>().Sum(
                     acm =>
-                        acm.Children.Where(actuator => ((Actuator) actuator).TypeId == 1)
+                        acm.ChildrenClone.Where(actuator => ((Actuator) actuator).TypeId == 1)
                            .ToArray()
                            .Length);
             }

@@ -118,8 +118,16 @@ public class HWMonitorTests : IDisposable {
     }
 
     [Fact]
-    public void ALayoutNotificationThatRemovesTheUnit_RemovesItAndRaisesNodeRemoved() {
+    public void ALayoutNotificationThatRemovesAModuleOrTheUnit_RemovesItAndRaisesNodeRemoved() {
         WaitUntil(() => Unit != null);
+        // A layout that no longer lists a module drops it from its platform.
+        WriteLayout(UNIT.Substring(0, UNIT.IndexOf("<Acm Index=\"1\"")) + "</Platform></CommUnit>", STATUS);
+        WaitUntil(() => Unit?.Children.Single().Children.Count == 1);
+        // A removal that arrives while there is no tree still asks for the layout again.
+        DataManager.Instance.ClearRoot();
+        DataManager.Instance.HandleMessage(MessageFactory.Build("<Notification Type=\"2\" CommUnitId=\"KCU-1\" />"));
+        WaitUntil(() => Unit != null);
+
         bool bRemoved = false;
         EventHandler fRemoved = (s, e) => bRemoved = true;
         DataManager.NodeRemovedEvent += fRemoved;
