@@ -60,11 +60,11 @@ namespace telneno.InputDeviceDB
         }
 
         /// <summary>
-        /// Passes the flag through unchanged to SetEnableExperience.
+        /// Mutes the experience when the flag is true, so SetEnableExperience gets its inverse.
         /// </summary>
         public void SetMuteExperience(bool bMuteExperience)
         {
-            m_oInputDeviceProfilesListBindings.SetEnableExperience(bMuteExperience);
+            m_oInputDeviceProfilesListBindings.SetEnableExperience(!bMuteExperience);
         }
 
         public string? GetEffects(string? sLocation)

@@ -25,16 +25,17 @@ namespace telneno.InputDeviceMapper
         {
             var oCurrent = System.Diagnostics.Process.GetCurrentProcess();
 
-            // Counts processes with this name in the same user session, the current one included.
-            // A count above one means another copy is already running.
-            var Processes = System.Diagnostics.Process.GetProcesses().Where(p => p.ProcessName == oCurrent.ProcessName && p.SessionId == oCurrent.SessionId);
+            // Counts processes with this name, started from the same executable, in the same user
+            // session, the current one included. A count above one means another copy is already
+            // running.
+            var Processes = System.Diagnostics.Process.GetProcesses().Where(p => p.ProcessName == oCurrent.ProcessName && p.SessionId == oCurrent.SessionId && p.MainModule.FileName == oCurrent.MainModule.FileName);
             if (Processes.Count() > 1)
             {
-                // Picks another process started from the same executable. First throws if the same
-                // name belongs only to processes from other paths.
+                // Picks another process started from the same executable; the count above ensures
+                // there is one.
                 oCurrent = Processes.Where(p => p.MainModule.FileName == oCurrent.MainModule.FileName && p.Id != oCurrent.Id).First();
 
-                ShowWindow(oCurrent.MainWindowHandle, 13);
+                ShowWindow(oCurrent.MainWindowHandle, SW_RESTORE);
                 SetForegroundWindow(oCurrent.MainWindowHandle);
 
                 // Ends here before any Application object exists, so the second copy opens no

@@ -171,7 +171,7 @@ namespace telneno.InputDeviceMapper
                 {
                     var EffectClone = new ProfileEffect
                     {
-                        Id = Effect.EffectType,
+                        Id = Effect.Id,
                         EffectType = Effect.EffectType,
                         Enabled = Effect.Enabled,
                         Note = Effect.Note,

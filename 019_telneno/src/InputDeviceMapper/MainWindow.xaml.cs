@@ -293,6 +293,8 @@ namespace telneno.InputDeviceMapper
                 if (m_oParent?.Id != e.m_sActiveProfileId) 
                 { 
                     UpdateActiveProfile(e.m_sActiveProfileId);
+                    Refresh();
+                    LoadProject();
                 }
             });
         }

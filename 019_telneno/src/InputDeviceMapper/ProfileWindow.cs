@@ -667,7 +667,8 @@ namespace telneno.InputDeviceMapper
 
             m_oNudNumeric.SetValue(TextBoxHelper.ClearTextButtonProperty, true);
 
-            if (int.TryParse(oProfileParameter.Value, out int nValue))
+            // The value is saved with two decimals ("0.00"), so it is read back as a number.
+            if (double.TryParse(oProfileParameter.Value, out double nValue))
             {
                 m_oNudNumeric.Value = nValue;
             }
@@ -1010,7 +1011,7 @@ namespace telneno.InputDeviceMapper
 
                     Expander oExpander = new Expander()
                     {
-                        Header = AddHeaderEffect(Profile, oProfileEffect, oEffect),
+                        Header = AddHeaderEffect(oProfile, oProfileEffect, oEffect),
                         IsExpanded = oProfileEffect.IsExpanded,
                         Content = AddBoxEffect(oProfileEffect, oEffect),
                         Style = FindResource("ExpanderEffect") as Style,
@@ -1441,7 +1442,7 @@ namespace telneno.InputDeviceMapper
 
                     if (bIsNew)
                     {
-                        oGroup.Id = DatabaseManager.GetNextProfileGroupID(oChildProfile);
+                        oChildProfile.Id = DatabaseManager.GetNextProfileGroupID(oChildProfile);
                         oGroup.AddProfile(oChildProfile);
                     }
 
