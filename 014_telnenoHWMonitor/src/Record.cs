@@ -287,10 +287,7 @@ namespace telneno.HWMonitor
                 {
                     m_cListRecord.Add(oType, sXml);
                 }
-            }
 
-            lock (m_cRecords)
-            {
                 // Caps the buffer near 10001 items: once the count passes 10000, the oldest item
                 // is dropped for each new one.
                 if (m_nCount > 10000) m_cRecords.RemoveFirst();
